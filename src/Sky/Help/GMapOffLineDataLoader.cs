@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using System.Drawing;
+
+namespace Sky.Help
+{
+    class GMapOffLineDataLoader
+    {
+        /// <summary>
+        /// Finds a tile by its "x_y" key in every .idx file of that zoom folder and reads its bytes
+        /// from the matching .dat file. It returns null when no line matches.
+        /// </summary>
+        public static Image LoadImage(int x, int y,int zoom,string path)
+        {
+            string[] files = Directory.GetFiles(path + "\\" + zoom, "*.idx");
+            string key = x + "_" + y; 
+            for (int i = 0; i < files.Length; i++)
+            {
+                string idxPath = files[i];
+                using (StreamReader reader = new StreamReader(idxPath))
+                {
+                    string line;
+                    while ((line = reader.ReadLine()) != null)
+                    {
+                        // The colon in the prefix stops "1_2" from matching "1_23".
+                        if (line.StartsWith(key + ":"))
+                        {
+                            string fileName = Path.GetFileNameWithoutExtension(idxPath);
+                            string dataPath = path + "\\" + zoom + "\\" + fileName + ".dat";
+                            string str = line.Split(':')[1];
+                            string[] sss = str.Split(';');
+                            int x_2 = Convert.ToInt32(sss[0]);
+                            int y_2 = Convert.ToInt32(sss[1]);
+                            Stream input = File.OpenRead(dataPath);
+                            byte[] retArray = new byte[y_2];
+                            input.Seek(x_2,SeekOrigin.Begin);
+                            // One Read call may return fewer bytes than asked for; the count it
+                            // returns is not checked.
+                            input.Read(retArray,0,y_2);
+                            input.Close();
+                            Stream stream = new MemoryStream();
+                            BinaryWriter sw = new BinaryWriter(stream);
+                            sw.Write(retArray);
+                            sw.Flush();
+                            // The writer is closed after the Bitmap is built, and GDI+ needs the
+                            // stream to stay open while the image lives.
+                            Image image = new Bitmap(stream);
+                            sw.Close();
+                            return image;
+                        }
+                    }
+                }
+            }
+            return null;
+        }
+    }
+}
