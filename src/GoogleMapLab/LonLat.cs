@@ -150,7 +150,7 @@ namespace GoogleMapLab
             }
         }
         private string mapPath = MapFile.MapCachePath + "\\roadmap";
-        MapType maptype = MapType.RoadMap;
+        MapType maptype = MapType.roadmap;
         /// <summary>
         /// 当前的地图类型属性
         /// </summary>

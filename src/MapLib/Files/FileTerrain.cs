@@ -357,8 +357,8 @@ namespace MapLib.Files
             str += this.StartTime.ToString() + ",";
             str += this.zoomMin.ToString() + ",";
             str += this.zoomMax.ToString() + ",";
-            str += this.bottom.ToString() + ",";
             str += this.top.ToString() + ",";
+            str += this.bottom.ToString() + ",";
             str += this.left.ToString() + ",";
             str += this.right.ToString() + "\r\n";
             return str;

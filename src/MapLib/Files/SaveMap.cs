@@ -118,6 +118,7 @@ namespace MapLib.Files
                 pData.Value = DateTime.Now;
                 cmd.Parameters.Add(pMaptile);
                 cmd.Parameters.Add(pData);
+                cmd.ExecuteNonQuery();
                 cmd.Dispose();
             }
             catch (Exception)

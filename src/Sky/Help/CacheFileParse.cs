@@ -134,7 +134,7 @@ namespace Sky.Help
             // 2-byte length.
             index.Id = (uint)ireader.ReadInt32();
             index.DataOffset = (uint)ireader.ReadUInt32();
-            index.DataLen = (int)ireader.ReadInt16();
+            index.DataLen = ireader.ReadInt16();
 
             return index;
         }

@@ -402,8 +402,8 @@ namespace Sky.Help
             dist = Math.Abs(dist);
         }
         /// <summary>
-        /// Distance only, with no zero-component guard or absolute value, so a southward step can
-        /// yield a negative length.
+        /// Distance only. An east-west segment has no latitude arc, so it takes the longitude arc,
+        /// as the public overload does.
         /// </summary>
         private static double GeodesicLine(LonLat lonlatStart, LonLat lonlatEnd)
         {
@@ -449,6 +449,10 @@ namespace Sky.Help
 
             double angle = Math.Atan2(A, C);           //计算方位角
             dist = C / Math.Cos(angle);         //计算长度
+            if (C == 0)
+            {
+                dist = Math.Abs(A);
+            }
             return dist;
         }
         /// <summary>
