@@ -147,6 +147,16 @@ namespace Sky
             layerContainer.Top = 0;
             container.Controls.Add(layerContainer);
 
+            // The temp layer lies under the layers and is disabled, so the mouse still reaches the
+            // container.
+            tempLayer = new TransparentBox();
+            tempLayer.Width = container.Width;
+            tempLayer.Height = container.Height;
+            tempLayer.Enabled = false;
+            tempLayer.Left = 0;
+            tempLayer.Top = 0;
+            container.Controls.Add(tempLayer);
+
             // The tool is set before the mouse handlers are attached, so no handler ever runs with
             // a null tool.
             CurTool = new Tools.Pan();

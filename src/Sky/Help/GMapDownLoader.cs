@@ -845,7 +845,7 @@ namespace Sky.Help
                             if (!File.Exists(jpgpath))
                             {
                                 // A tile whose download failed leaves mapimage null here.
-                                mapimage.Save(jpgpath);
+                                using (FileStream file = File.Create(jpgpath)) mapimage.Save(file, mapimage.RawFormat);
                             }
                             #region 创建GCP形式的数据
                             MemoryStream PngStream = new MemoryStream();
@@ -1105,7 +1105,7 @@ namespace Sky.Help
                                             string jpgpath = LeveliPath + '\\' + level + '_' + x + '_' + y + ".jpg";
                                             if (!File.Exists(jpgpath))
                                             {
-                                                mapimage.Save(jpgpath);
+                                                using (FileStream file = File.Create(jpgpath)) mapimage.Save(file, mapimage.RawFormat);
                                             }
                                             #region 创建GCP形式的数据
                                             MemoryStream PngStream = new MemoryStream();
@@ -1153,7 +1153,7 @@ namespace Sky.Help
                                         string jpgpath = LeveliPath + '\\' + level + '_' + x + '_' + y + ".jpg";
                                         if (!File.Exists(jpgpath))
                                         {
-                                            mapimage.Save(jpgpath);
+                                            using (FileStream file = File.Create(jpgpath)) mapimage.Save(file, mapimage.RawFormat);
                                         }
                                         #region 创建GCP形式的数据
                                         MemoryStream PngStream = new MemoryStream();

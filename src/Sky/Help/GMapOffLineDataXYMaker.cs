@@ -74,7 +74,7 @@ namespace Sky.Help
                 foreach (string filePath in filenames)
                 {
                     string idx = Path.GetFileNameWithoutExtension(filePath);
-                    Image bmp = Image.FromFile(filePath);
+                    Image bmp = Image.FromStream(File.OpenRead(filePath));
                     MapCache.GetSingleColor(bmp);
                 }
             }

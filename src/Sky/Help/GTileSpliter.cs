@@ -127,12 +127,12 @@ namespace Sky.Help
                                 OctreeQuantizer quantizer = new OctreeQuantizer(255, 8);
                                 using (Bitmap quantized = quantizer.Quantize(pic))
                                 {
-                                    quantized.Save(path + name + "." + imageFormat, imgf);
+                                    using (FileStream file = File.Create(path + name + "." + imageFormat)) quantized.Save(file, imgf);
                                 }
                             }
                             else
                             {
-                                pic.Save(path + name + "." + imageFormat, imgf);
+                                using (FileStream file = File.Create(path + name + "." + imageFormat)) pic.Save(file, imgf);
                             }
                             this.spliter.num++;
                         }
@@ -169,12 +169,12 @@ namespace Sky.Help
                             OctreeQuantizer quantizer = new OctreeQuantizer(255, 8);
                             using (Bitmap quantized = quantizer.Quantize(pic))
                             {
-                                quantized.Save(path + name + "." + imageFormat, imgf);
+                                using (FileStream file = File.Create(path + name + "." + imageFormat)) quantized.Save(file, imgf);
                             }
                         }
                         else
                         {
-                            pic.Save(path + name + "." + imageFormat, imgf);
+                            using (FileStream file = File.Create(path + name + "." + imageFormat)) pic.Save(file, imgf);
                         }
                     }
                 }

@@ -180,7 +180,7 @@ namespace Sky.Tiles
                 {
                     try
                     {
-                        image = new Bitmap(path);
+                        image = new Bitmap(new MemoryStream(File.ReadAllBytes(path)));
                         if (this.ImageBox != null)
                         {
                             GoogleTile.InvokeDelegate invoke = new InvokeDelegate(this.DrawImage);
@@ -234,7 +234,7 @@ namespace Sky.Tiles
                 string path = Map.MapFile + "\\" + this.layer.Zoom + "\\" + (this.layer.Zoom + "_" + this.Row + "_" + this.Col + ".gif");
                 // Saving writes to the zoom folder Draw created; a missing folder throws here and
                 // is swallowed.
-                bitmap1.Save(path);
+                using (FileStream file = File.Create(path)) bitmap1.Save(file, bitmap1.RawFormat);
                 response.Close();
                 if (this.ImageBox != null)
                 {
