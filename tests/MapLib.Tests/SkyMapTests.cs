@@ -78,7 +78,7 @@ namespace MapLib.Tests
             {
                 PutSkyTiles(10, Beijing, 4);
                 PutSkyTiles(11, Beijing, 5);
-                MousePanel panel = new MousePanel { Size = new Size(600, 400) };
+                Panel panel = new Panel { Size = new Size(600, 400) };
                 Form form = TestForms.Show(panel);
                 Map map = new Map(panel);
                 GoogleMap layer = new GoogleMap(GoogleMap.TileType.Normal);
@@ -115,7 +115,7 @@ namespace MapLib.Tests
             using (TestFolders dirs = new TestFolders())
             {
                 for (int zoom = 9; zoom <= 11; zoom++) PutSkyTiles(zoom, Beijing, 4);
-                MousePanel panel = new MousePanel { Size = new Size(600, 400) };
+                Panel panel = new Panel { Size = new Size(600, 400) };
                 Form form = TestForms.Show(panel);
                 Map map = new Map(panel);
                 GoogleMap layer = new GoogleMap(GoogleMap.TileType.Normal);
@@ -125,21 +125,21 @@ namespace MapLib.Tests
 
                 map.MapTool = MapAction.Pan;
                 Pixel pressed = layer.ScreenPointToProjectPixelPoint(new Point(100, 100));
-                panel.Down(100, 100);
-                panel.Up(160, 130);
+                Mouse.Down(panel, 100, 100);
+                Mouse.Up(panel, 160, 130);
                 Pixel released = layer.ScreenPointToProjectPixelPoint(new Point(160, 130));
                 Assert.Equal(new[] { pressed.X, pressed.Y }, new[] { released.X, released.Y });
                 AssertLaidOut(layer, 15);
 
                 map.MapTool = MapAction.ZoomIn;
                 LonLat point = map.ScreenPointToLonLat(new Point(450, 250));
-                panel.ClickAt(450, 250);
+                Mouse.Click(panel, 450, 250);
                 Assert.Equal(11, map.Zoom);
                 AssertNear(point, map.ScreenPointToLonLat(new Point(300, 200)), 11);
 
                 map.MapTool = MapAction.ZoomOut;
                 point = map.ScreenPointToLonLat(new Point(150, 150));
-                panel.ClickAt(150, 150);
+                Mouse.Click(panel, 150, 150);
                 Assert.Equal(10, map.Zoom);
                 AssertNear(point, map.ScreenPointToLonLat(new Point(300, 200)), 10);
                 AssertLaidOut(layer, 15);
@@ -148,11 +148,11 @@ namespace MapLib.Tests
                 map.MapTool = MapAction.Select;
                 Pixel centre = layer.ProjectPixelCenter;
                 int x = centre.X, y = centre.Y;
-                panel.Down(10, 10);
-                panel.Up(80, 60);
+                Mouse.Down(panel, 10, 10);
+                Mouse.Up(panel, 80, 60);
                 map.CurTool = new global::Sky.Tools.DrawRetangle();
-                panel.Down(80, 60);
-                panel.Up(10, 10);
+                Mouse.Down(panel, 80, 60);
+                Mouse.Up(panel, 10, 10);
                 Assert.Equal(new[] { x, y }, new[] { layer.ProjectPixelCenter.X, layer.ProjectPixelCenter.Y });
                 Assert.Equal(panel.Size, map.TempLayer.Size);
                 Assert.False(map.TempLayer.Enabled);

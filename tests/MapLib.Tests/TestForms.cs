@@ -1,30 +1,42 @@
 using System;
 using System.Drawing;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 
 namespace MapLib.Tests
 {
     /// <summary>
-    /// A panel whose mouse events a test can raise, as a user's clicks would.
+    /// Raises a control's mouse events as a user's mouse would.
     /// </summary>
-    public class MousePanel : Panel
+    public static class Mouse
     {
-        public void Down(int x, int y, MouseButtons button = MouseButtons.Left)
+        private static void Raise(Control control, string method, EventArgs e)
         {
-            OnMouseDown(new MouseEventArgs(button, 1, x, y, 0));
+            typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null)
+                .Invoke(control, new object[] { e });
         }
 
-        public void Up(int x, int y, MouseButtons button = MouseButtons.Left)
+        public static void Down(Control control, int x, int y, MouseButtons button = MouseButtons.Left)
         {
-            OnMouseUp(new MouseEventArgs(button, 1, x, y, 0));
+            Raise(control, "OnMouseDown", new MouseEventArgs(button, 1, x, y, 0));
         }
 
-        public void ClickAt(int x, int y)
+        public static void Move(Control control, int x, int y, MouseButtons button = MouseButtons.Left)
         {
-            Down(x, y);
-            Up(x, y);
-            OnClick(EventArgs.Empty);
+            Raise(control, "OnMouseMove", new MouseEventArgs(button, 0, x, y, 0));
+        }
+
+        public static void Up(Control control, int x, int y, MouseButtons button = MouseButtons.Left)
+        {
+            Raise(control, "OnMouseUp", new MouseEventArgs(button, 1, x, y, 0));
+        }
+
+        public static void Click(Control control, int x, int y)
+        {
+            Down(control, x, y);
+            Up(control, x, y);
+            Raise(control, "OnClick", EventArgs.Empty);
         }
     }
 

@@ -45,7 +45,7 @@ namespace MapLib.Tests
                 if (File.Exists(link)) File.Delete(link);
                 Process.Start(new ProcessStartInfo("ln", "-s D:/offline/Min/12 \"" + link + "\"") { UseShellExecute = false, WorkingDirectory = cwd }).WaitForExit();
 
-                MousePanel panel = new MousePanel { Size = new Size(256, 192) };
+                Panel panel = new Panel { Size = new Size(256, 192) };
                 Form form = TestForms.Show(panel);
                 Map map = new Map(panel);
                 GoogleMap layer = new GoogleMap(GoogleMap.TileType.Min);

@@ -1026,8 +1026,10 @@ namespace Sky.Help
                 }
                 catch (Exception ex) { }
 
-                // Closes this type's task store. The shared cache stays open for later types.
+                // Closes this type's task store. The shared cache stays open for later types. The
+                // field is cleared so that Dispose does not close it a second time.
                 mapDB.Dispose();
+                mapDB = null;
             }
             else
             {
