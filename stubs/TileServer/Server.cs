@@ -71,8 +71,12 @@ namespace TileServer
                     return;
                 }
                 // A thread of its own, so callers in the same process that hold the pool's threads
-                // while they wait for an answer cannot starve the server.
-                Thread serve = new Thread(() => Serve(client));
+                // while they wait for an answer cannot starve the server. A client that goes away
+                // mid-answer ends only its own thread.
+                Thread serve = new Thread(() =>
+                {
+                    try { Serve(client); } catch (IOException) { }
+                });
                 serve.IsBackground = true;
                 serve.Start();
             }
@@ -100,7 +104,11 @@ namespace TileServer
                 }
                 string[] parts = requestLine.Split(' ');
                 string target = parts.Length > 1 ? parts[1] : "/";
-                Uri url = new Uri(target.StartsWith("http://") ? target : "http://" + host + target);
+                Uri url;
+                if (!Uri.TryCreate(target.StartsWith("http://") ? target : "http://" + host + target, UriKind.Absolute, out url))
+                {
+                    return;
+                }
                 lock (requests)
                 {
                     requests.Add(url.OriginalString);
