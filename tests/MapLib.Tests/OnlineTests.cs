@@ -30,28 +30,21 @@ namespace MapLib.Tests
             StandIn.Start();
             using (TestFolders dirs = new TestFolders())
             {
-                Panel panel = new Panel { Size = new Size(600, 400) };
-                Form form = TestForms.Show(panel);
-                Map map = new Map(panel);
+                Panel panel, second;
                 GoogleMap layer = new GoogleMap(GoogleMap.TileType.Normal);
-                map.AddLayer(layer);
-                map.SetCenter(Beijing.Lon, Beijing.Lat, 10);
+                SkyMapTests.ShowMap(layer, new Size(600, 400), 10, out panel);
                 Assert.True(TestForms.Pump(() => layer.Grid.Values.All(c => c.ImageBox.Image != null)));
                 Assert.Equal(15, Directory.GetFiles(Path.Combine(Map.MapFile, "10"), "10_*.gif").Length);
                 Color road = TileServer.Server.Background('m');
                 Assert.All(layer.Grid.Values, c => Assert.Equal(road.ToArgb(), ((Bitmap)c.ImageBox.Image).GetPixel(200, 200).ToArgb()));
 
                 int requests = Requests;
-                Panel second = new Panel { Size = new Size(600, 400) };
-                Form form2 = TestForms.Show(second);
-                Map map2 = new Map(second);
                 GoogleMap layer2 = new GoogleMap(GoogleMap.TileType.Normal);
-                map2.AddLayer(layer2);
-                map2.SetCenter(Beijing.Lon, Beijing.Lat, 10);
+                SkyMapTests.ShowMap(layer2, new Size(600, 400), 10, out second);
                 Assert.All(layer2.Grid.Values, c => Assert.NotNull(c.ImageBox.Image));
                 Assert.Equal(requests, Requests);
-                form.Close();
-                form2.Close();
+                panel.FindForm().Close();
+                second.FindForm().Close();
             }
         }
 

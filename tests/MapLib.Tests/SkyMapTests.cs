@@ -64,6 +64,19 @@ namespace MapLib.Tests
             }
         }
 
+        /// <summary>
+        /// A shown panel of the given size holding a Sky.Map with one layer, centred on Beijing.
+        /// </summary>
+        internal static Map ShowMap(GoogleMap layer, Size size, int zoom, out Panel panel)
+        {
+            panel = new Panel { Size = size };
+            TestForms.Show(panel);
+            Map map = new Map(panel);
+            map.AddLayer(layer);
+            map.SetCenter(Beijing.Lon, Beijing.Lat, zoom);
+            return map;
+        }
+
         internal static void AssertNear(LonLat expected, LonLat actual, int zoom)
         {
             double pixel = 360.0 / (256 << zoom);
@@ -78,13 +91,9 @@ namespace MapLib.Tests
             {
                 PutSkyTiles(10, Beijing, 4);
                 PutSkyTiles(11, Beijing, 5);
-                Panel panel = new Panel { Size = new Size(600, 400) };
-                Form form = TestForms.Show(panel);
-                Map map = new Map(panel);
+                Panel panel;
                 GoogleMap layer = new GoogleMap(GoogleMap.TileType.Normal);
-                map.AddLayer(layer);
-
-                map.SetCenter(Beijing.Lon, Beijing.Lat, 10);
+                Map map = ShowMap(layer, new Size(600, 400), 10, out panel);
                 AssertLaidOut(layer, 15);
                 AssertNear(Beijing, map.ScreenPointToLonLat(new Point(300, 200)), 10);
 
@@ -105,7 +114,7 @@ namespace MapLib.Tests
                 panel.Width = 400;
                 Pixel after = layer.ScreenPointToProjectPixelPoint(new Point(200, 200));
                 Assert.Equal(new[] { centre.X, centre.Y }, new[] { after.X, after.Y });
-                form.Close();
+                panel.FindForm().Close();
             }
         }
 
@@ -115,12 +124,9 @@ namespace MapLib.Tests
             using (TestFolders dirs = new TestFolders())
             {
                 for (int zoom = 9; zoom <= 11; zoom++) PutSkyTiles(zoom, Beijing, 4);
-                Panel panel = new Panel { Size = new Size(600, 400) };
-                Form form = TestForms.Show(panel);
-                Map map = new Map(panel);
+                Panel panel;
                 GoogleMap layer = new GoogleMap(GoogleMap.TileType.Normal);
-                map.AddLayer(layer);
-                map.SetCenter(Beijing.Lon, Beijing.Lat, 10);
+                Map map = ShowMap(layer, new Size(600, 400), 10, out panel);
                 Assert.IsType<global::Sky.Tools.Pan>(map.CurTool);
 
                 map.MapTool = MapAction.Pan;
@@ -156,7 +162,7 @@ namespace MapLib.Tests
                 Assert.Equal(new[] { x, y }, new[] { layer.ProjectPixelCenter.X, layer.ProjectPixelCenter.Y });
                 Assert.Equal(panel.Size, map.TempLayer.Size);
                 Assert.False(map.TempLayer.Enabled);
-                form.Close();
+                panel.FindForm().Close();
             }
         }
     }

@@ -45,14 +45,11 @@ namespace MapLib.Tests
                 if (File.Exists(link)) File.Delete(link);
                 Process.Start(new ProcessStartInfo("ln", "-s D:/offline/Min/12 \"" + link + "\"") { UseShellExecute = false, WorkingDirectory = cwd }).WaitForExit();
 
-                Panel panel = new Panel { Size = new Size(256, 192) };
-                Form form = TestForms.Show(panel);
-                Map map = new Map(panel);
+                Panel panel;
                 GoogleMap layer = new GoogleMap(GoogleMap.TileType.Min);
-                map.AddLayer(layer);
-                map.SetCenter(SkyMapTests.Beijing.Lon, SkyMapTests.Beijing.Lat, 12);
+                SkyMapTests.ShowMap(layer, new Size(256, 192), 12, out panel);
                 SkyMapTests.AssertLaidOut(layer, 35, 64);
-                form.Close();
+                panel.FindForm().Close();
             }
         }
 
