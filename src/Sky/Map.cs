@@ -254,7 +254,10 @@ namespace Sky
         /// <param name="e">鼠标</param>
         void container_MouseDown(object sender, MouseEventArgs e)
         {
-            curTool.MouseDown(sender, e);
+            // Mono hands on a press over a disabled child (the tile boxes) in the child's own
+            // coordinates; the cursor gives the point in the container's.
+            Point p = container.PointToClient(Control.MousePosition);
+            curTool.MouseDown(sender, new MouseEventArgs(e.Button, e.Clicks, p.X, p.Y, e.Delta));
         }
 
         /// <summary>

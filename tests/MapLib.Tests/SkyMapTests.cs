@@ -137,6 +137,16 @@ namespace MapLib.Tests
                 Assert.Equal(new[] { pressed.X, pressed.Y }, new[] { released.X, released.Y });
                 AssertLaidOut(layer, 15);
 
+                // Mono gives a press over a tile box in the box's own coordinates.
+                Point at = panel.PointToScreen(new Point(200, 150));
+                PictureBox box = layer.Grid.Values.Select(c => c.ImageBox)
+                    .First(b => b.RectangleToScreen(b.ClientRectangle).Contains(at));
+                pressed = layer.ScreenPointToProjectPixelPoint(new Point(200, 150));
+                Mouse.Down(panel, 200, 150, MouseButtons.Left, box);
+                Mouse.Up(panel, 150, 170);
+                released = layer.ScreenPointToProjectPixelPoint(new Point(150, 170));
+                Assert.Equal(new[] { pressed.X, pressed.Y }, new[] { released.X, released.Y });
+
                 map.MapTool = MapAction.ZoomIn;
                 LonLat point = map.ScreenPointToLonLat(new Point(450, 250));
                 Mouse.Click(panel, 450, 250);

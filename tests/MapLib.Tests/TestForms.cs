@@ -17,9 +17,16 @@ namespace MapLib.Tests
                 .Invoke(control, new object[] { e });
         }
 
-        public static void Down(Control control, int x, int y, MouseButtons button = MouseButtons.Left)
+        /// <summary>
+        /// Puts the cursor on the point, then raises the press there; with 'child', in the
+        /// child's own coordinates, as Mono hands on a press over a disabled child.
+        /// </summary>
+        public static void Down(Control control, int x, int y, MouseButtons button = MouseButtons.Left, Control child = null)
         {
-            Raise(control, "OnMouseDown", new MouseEventArgs(button, 1, x, y, 0));
+            Point screen = control.PointToScreen(new Point(x, y));
+            Cursor.Position = screen;
+            Point given = child == null ? new Point(x, y) : child.PointToClient(screen);
+            Raise(control, "OnMouseDown", new MouseEventArgs(button, 1, given.X, given.Y, 0));
         }
 
         public static void Move(Control control, int x, int y, MouseButtons button = MouseButtons.Left)
