@@ -195,8 +195,9 @@ namespace GoogleMapLab
         {
             get { return lgCenter;}
             set {
-                // Reads the old centre, so it fails while lgCenter is still null.
-                lastCenter = new Sky.BaseTypes.LonLat(lgCenter.Lon, lgCenter.Lat);
+                // A new map has no old centre yet.
+                if (lgCenter != null)
+                    lastCenter = new Sky.BaseTypes.LonLat(lgCenter.Lon, lgCenter.Lat);
                 lgCenter = value; }
         }
         Sky.BaseTypes.LonLat lastCenter = null;
@@ -375,14 +376,19 @@ namespace GoogleMapLab
                 int numCol = row - minCol < 0 ? 0 : row - minCol;
                 int numRowEnd = col + minRow > maxCol ? maxCol : col + minRow;
                 int numColEnd = row + minCol > maxRow ? maxRow : row + minCol;
-                if (resultImg != null)
-                { resultImg.Dispose(); }
-                // Sized to the clamped tile range, not the control, so tiles are drawn at whole
-                // 256-pixel steps; e.g. 3 columns by 2 rows gives a 768x512 bitmap.
-                resultImg = new Bitmap(256 * (numRowEnd - numRow + 1), 256 * (numColEnd - numCol + 1));//创建图片对象。这里取256的整数倍。
-                if (resultGraphics != null)
-                { this.resultGraphics.Dispose(); }
-                this.resultGraphics = Graphics.FromImage(resultImg);
+                // Tiles still downloading draw on pool threads, so the image and its Graphics are
+                // replaced under the same lock as their drawing.
+                lock (this.resultLock)
+                {
+                    if (resultImg != null)
+                    { resultImg.Dispose(); }
+                    // Sized to the clamped tile range, not the control, so tiles are drawn at
+                    // whole 256-pixel steps; e.g. 3 columns by 2 rows gives a 768x512 bitmap.
+                    resultImg = new Bitmap(256 * (numRowEnd - numRow + 1), 256 * (numColEnd - numCol + 1));//创建图片对象。这里取256的整数倍。
+                    if (resultGraphics != null)
+                    { this.resultGraphics.Dispose(); }
+                    this.resultGraphics = Graphics.FromImage(resultImg);
+                }
                 #region 删除不存在的，创建新的
                 // After a zoom or type change the old tiles belong to another level or source, so
                 // the whole grid is emptied and rebuilt.
@@ -498,22 +504,23 @@ namespace GoogleMapLab
             try
             {
                 // Tiles finish on thread-pool threads, so drawing onto the shared Graphics is
-                // serialised by locking on it.
-                lock (this.resultGraphics)
+                // serialised by a lock that LoadGrid also takes to replace it.
+                lock (this.resultLock)
                 {
                     this.resultGraphics.DrawImage(mapTile.Img, tileX, tileY);
                 }
             }
-            catch (Exception) { }
+            // A tile that could not be drawn is not counted, so Load does not report it drawn.
+            catch (Exception) { return; }
             if (progressBar != null)
             {
                 this.progressBar.Invoke(new Delegate_ProgressBarStep(ProgressBarStep));
                 // Counts tiles still to be drawn; only when it reaches zero is Load raised, so it
-                // must be set to the tile count before any draw.
-                Maximum--;
+                // must be set to the tile count before any draw. Pool threads count it down at
+                // once, so the decrement is interlocked.
                 // Load is raised only when a progress bar is set, because this countdown sits
                 // inside that check.
-                if (Maximum == 0)
+                if (System.Threading.Interlocked.Decrement(ref Maximum) == 0)
                 {
                     // Runs on whichever thread drew the last tile, so this sleep can block the UI
                     // thread when the tile came from the cache.
@@ -535,7 +542,8 @@ namespace GoogleMapLab
         /// <param name="color">点的颜色</param>
         public void DrawingPoint(int x, int y, int r, Color color)
         {
-            this.resultGraphics.DrawIcon(MapLib.Resources._1616, new Rectangle(x - r / 2, y - r / 2, r, r));
+            lock (this.resultLock)
+                this.resultGraphics.DrawIcon(MapLib.Resources._1616, new Rectangle(x - r / 2, y - r / 2, r, r));
         }
         /// <summary>
         /// 屏幕点转投影坐标系点
@@ -657,7 +665,8 @@ namespace GoogleMapLab
                     int y2 = Math.Max(e.Y, sPoint.Y);
                     Rectangle rect1 = new Rectangle(x1, y1, w1, h1);
 
-                    g.DrawRectangle(new System.Drawing.Pen(System.Drawing.Color.Green), x1, y1, w1, h1);
+                    using (System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.Green))
+                        g.DrawRectangle(pen, x1, y1, w1, h1);
                     g.Dispose();  
                 }
             }
@@ -689,7 +698,8 @@ namespace GoogleMapLab
                         int y2 = Math.Max(e.Y, sPoint.Y);
                         Rectangle rect1 = new Rectangle(x1, y1, w1, h1);
 
-                        g.DrawRectangle(new System.Drawing.Pen(System.Drawing.Color.Green), x1, y1, w1, h1);
+                        using (System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.Green))
+                            g.DrawRectangle(pen, x1, y1, w1, h1);
                         g.Dispose();
 
                         //地面坐标，前提:1.从左到右从上到下数(x1,y1)(x2,y2).
@@ -853,5 +863,6 @@ namespace GoogleMapLab
         int Maximum;
         public Bitmap resultImg;
         public Graphics resultGraphics;
+        readonly object resultLock = new object();
     }
 }

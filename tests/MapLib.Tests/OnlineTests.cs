@@ -89,6 +89,8 @@ namespace MapLib.Tests
                 int requests = Requests;
                 PictureBox box2;
                 Maps again = ShowMaps(out box2);
+                // A new view takes a centre before it has one.
+                again.LgCenter = Beijing;
                 again.SetCenter(Beijing.Lon, Beijing.Lat, 10);
                 Assert.All(again.TileGrid.Values, t => Assert.NotNull(t.Img));
                 Assert.NotNull(box2.Image);
