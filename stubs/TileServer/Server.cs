@@ -171,7 +171,7 @@ namespace TileServer
 
         /// <summary>
         /// Pairs of name=value from the path and query, split at / ? &amp; and ;. A Baidu
-        /// satellite path starts with "u=x=..", and one caller writes "y==..": both are read.
+        /// satellite path starts with "u=x=..".
         /// </summary>
         private static Dictionary<string, string> Parameters(string pathAndQuery)
         {
@@ -182,7 +182,7 @@ namespace TileServer
                 int eq = pair.IndexOf('=');
                 if (eq > 0)
                 {
-                    p[pair.Substring(0, eq)] = Uri.UnescapeDataString(pair.Substring(eq + 1).TrimStart('='));
+                    p[pair.Substring(0, eq)] = Uri.UnescapeDataString(pair.Substring(eq + 1));
                 }
             }
             return p;

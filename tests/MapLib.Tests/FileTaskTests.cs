@@ -24,6 +24,7 @@ namespace MapLib.Tests
                 File.WriteAllText(file, log);
 
                 FileTask task = new FileTask(file);
+                Assert.True(task.ReadConfig(file));
 
                 Assert.Equal(dirs.Root, task.Taskinfo.savePath);
                 Assert.Equal("Beijing", task.Taskinfo.TaskName);

@@ -23,7 +23,12 @@ namespace MapLib.Tests
                 }
                 string err;
 
-                Assert.True(ImageHandle.DrawImages(source, mark, 1f, new Point(8, 8), false, out err), err);
+                // Both files may be held open by another reader.
+                using (File.Open(source, FileMode.Open, FileAccess.Read, FileShare.Read))
+                using (File.Open(mark, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    Assert.True(ImageHandle.DrawImages(source, mark, 1f, new Point(8, 8), false, out err), err);
+                }
                 using (Bitmap result = new Bitmap(dirs.PathOf("tile_new.png")))
                 {
                     Assert.Equal(Color.Black.ToArgb(), result.GetPixel(8, 8).ToArgb());

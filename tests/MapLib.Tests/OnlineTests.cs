@@ -109,6 +109,21 @@ namespace MapLib.Tests
                 maps.Updata(Beijing, Beijing);
                 Assert.Equal(before + 2, Requests);
                 Settle(maps);
+
+                // With the Baidu flag set, Baidu satellite tiles come from Baidu's hosts.
+                GMapDownLoader.IsBaiduMap = true;
+                try
+                {
+                    int baidu = StandIn.Count("map.bdimg.com/it/u=x=");
+                    maps.Maptype = MapType.baidusatemap;
+                    maps.LoadMap();
+                    Settle(maps);
+                    Assert.Equal(baidu + 15, StandIn.Count("map.bdimg.com/it/u=x="));
+                }
+                finally
+                {
+                    GMapDownLoader.IsBaiduMap = false;
+                }
             }
         }
 

@@ -139,6 +139,13 @@ namespace MapLib.Tests
             cache.SaveImage(1, 2, 5, red);
             cache.SaveImage(2, 1, 5, blue);
             Assert.Equal(red, cache.GetImageBytes(1, 2, 5));
+            // Two tiles of one zoom that start their search at the same slot keep their own bytes.
+            cache.SaveImage(10, 13, 5, red);
+            Assert.Null(cache.GetImageBytes(17, 10, 5));
+            byte[] big = new byte[40000];
+            big[39999] = 7;
+            cache.SaveImage(17, 10, 5, big);
+            Assert.Equal(big, cache.GetImageBytes(17, 10, 5));
             Assert.Null(cache.FindImageIndex(7, 7, 7));
             Assert.Null(cache.GetImageBytes(7, 7, 7));
             Assert.Null(cache.GetImage(7, 7, 7));
@@ -153,9 +160,14 @@ namespace MapLib.Tests
             }
 
             CacheFileParse parse = new CacheFileParse("E:\\test.index", "E:\\test.dat", MapCache.prime);
-            Assert.Equal(2, parse.Parse().Count);
+            Assert.Equal(4, parse.Parse().Count);
             Assert.False(MapCache.IsWorking);
-            Assert.StartsWith("总图片数:2 ;", parse.ReportText);
+            Assert.StartsWith("总图片数:4 ;", parse.ReportText);
+
+            // Clearing lets go of the files first. (Mono's File.Delete does not map the fixed
+            // E:\ names, so the files themselves stay here.)
+            MapCache.GetInstance().ClearCache();
+            Assert.False(MapCache.IsWorking);
         }
 
         [Fact]

@@ -92,6 +92,8 @@ namespace MapLib.Files
             // entries match no record prefix and are skipped.
             char[] splitchar = { '\r', '\n' };
             string[] pp = receiveString.Split(splitchar);//分割整体信息  
+            // Cleared when a line cannot be read, so the result tells whether every line was.
+            bool parsed = true;
 
             foreach (string s in pp)
             {
@@ -178,8 +180,8 @@ namespace MapLib.Files
                         if (a.Length > 2)
                         {
                             // DateTime.Parse uses the current culture. A file written under
-                            // another culture's date format can throw here, and the whole line is
-                            // then ignored.
+                            // another culture's date format can throw here; the whole line is
+                            // then ignored and Parse gives false.
                             DateTime time = DateTime.Parse(a[1]);
                             List<MapType> uptypes = new List<MapType>();
                             for (int i = 2; i < a.Length; i++)
@@ -261,10 +263,10 @@ namespace MapLib.Files
                 }
                 catch (Exception)
                 {
-                     
+                    parsed = false;
                 }
             }
-            return false;
+            return parsed;
         }
     }
     /// <summary>

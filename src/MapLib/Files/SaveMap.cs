@@ -185,13 +185,16 @@ namespace MapLib.Files
                     // Tile must be written before CacheTime. Both statements share the same
                     // condition, so refreshing the time first would stop the row matching and the
                     // new image would never be written.
-                    string sql = "UPDATE '" + pTileTable + "' SET Tile=@maptile Where  CacheTime<'2" + timeUpdata.ToShortDateString() + "' and Name='" + pName + "'";
+                    // The cut-off goes in as a DateTime parameter, so it is stored text of the same
+                    // form as CacheTime and compares with it in time order.
+                    string sql = "UPDATE '" + pTileTable + "' SET Tile=@maptile Where  CacheTime<@time and Name='" + pName + "'";
                     cmd.CommandText = sql;
                     SQLiteParameter pMaptile = new SQLiteParameter("@maptile", System.Data.DbType.Binary);
                     pMaptile.Value = buffer;
                     cmd.Parameters.Add(pMaptile);
+                    cmd.Parameters.Add(new SQLiteParameter("@time", System.Data.DbType.DateTime) { Value = timeUpdata });
                     cmd.ExecuteNonQuery();
-                    sql = "UPDATE '" + pTileTable + "' SET CacheTime=@data Where  CacheTime<'2" + timeUpdata.ToShortDateString() + "' and Name='" + pName + "'";
+                    sql = "UPDATE '" + pTileTable + "' SET CacheTime=@data Where  CacheTime<@time and Name='" + pName + "'";
                     cmd.CommandText = sql;
                     SQLiteParameter pData = new SQLiteParameter("@data", System.Data.DbType.DateTime);
                     pData.Value = DateTime.Now;
@@ -218,13 +221,15 @@ namespace MapLib.Files
             string pTileTable = "Tiles" + zoom;
             string Select = "Select Tile From " + pTileTable + "  Where Name='" + pName + "'";
             // With boolUpdata set, a tile cached before the cut-off is treated as absent.
-            // CacheTime is compared as text against the short date string.
+            // CacheTime is compared with the cut-off given as a DateTime parameter.
             if (boolUpdata)
             {
-                Select += " And CacheTime>'" + timeUpdata.ToShortDateString() + "'";
+                Select += " And CacheTime>@time";
             }
             SQLiteCommand cmd = cnn.CreateCommand();
             cmd.CommandText = Select;
+            if (boolUpdata)
+                cmd.Parameters.Add(new SQLiteParameter("@time", System.Data.DbType.DateTime) { Value = timeUpdata });
             // This runs outside the try, so a missing zoom table throws to the caller instead of
             // returning null.
             SQLiteDataReader reader = cmd.ExecuteReader();
@@ -240,8 +245,10 @@ namespace MapLib.Files
                     {
                         ms.WriteByte(Byte);
                     }
+                    // The stream is read from its start, and stays open because GDI+ reads from it
+                    // while the bitmap lives.
+                    ms.Position = 0;
                     Bitmap Image = new Bitmap(ms);
-                    ms.Close();
                     reader.Dispose();
                     cmd.Dispose();
                     return Image;
@@ -269,10 +276,12 @@ namespace MapLib.Files
             string Select = "Select Tile From " + pTileTable + "  Where Name='" + pName + "'";
             if (boolUpdata)
             {
-                Select += " And CacheTime>'" + timeUpdata.ToShortDateString() + "'";
+                Select += " And CacheTime>@time";
             }
             SQLiteCommand cmd = cnn.CreateCommand();
             cmd.CommandText = Select;
+            if (boolUpdata)
+                cmd.Parameters.Add(new SQLiteParameter("@time", System.Data.DbType.DateTime) { Value = timeUpdata });
             SQLiteDataReader reader = cmd.ExecuteReader();
             try
             {

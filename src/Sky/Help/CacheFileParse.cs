@@ -131,10 +131,10 @@ namespace Sky.Help
             ImageIndex index = new ImageIndex();
 
             // Each record reads 10 bytes, little-endian: a 4-byte id, a 4-byte offset, then a
-            // 2-byte length.
+            // 2-byte unsigned length.
             index.Id = (uint)ireader.ReadInt32();
             index.DataOffset = (uint)ireader.ReadUInt32();
-            index.DataLen = ireader.ReadInt16();
+            index.DataLen = ireader.ReadUInt16();
 
             return index;
         }

@@ -38,9 +38,9 @@ namespace MapLib.Sky.Help
             // A dot separator is fixed so that parsing does not depend on the machine's culture.
             NumberFormatInfo myNumberFormatInfo = new NumberFormatInfo();
             myNumberFormatInfo.NumberDecimalSeparator = ".";
-            // The range is checked against longitudes only, and the same index is used for
-            // latitudes. An index out of range leaves the previous coordinates unchanged.
-            if (idx >= 0 && idx < longitudes.Count)
+            // The same index is used for both lists, so it must lie in both. An index out of range
+            // leaves the previous coordinates unchanged.
+            if (idx >= 0 && idx < longitudes.Count && idx < latitudes.Count)
             {
                 _latitude = double.Parse(latitudes[idx].InnerText, myNumberFormatInfo);
                 _longitude = double.Parse(longitudes[idx].InnerText, myNumberFormatInfo);

@@ -49,7 +49,7 @@ namespace MapLib.Sky.Help
             try
             {
                 //获取图片流，并用stream构造image
-                FileStream fs = new FileStream(sourcePicture, FileMode.Open);
+                FileStream fs = new FileStream(sourcePicture, FileMode.Open, FileAccess.Read);
                 // The file is read fully and closed before decoding, so the image holds no lock on
                 // it and Save can overwrite the source. The MemoryStream must stay open while img
                 // is in use, which is why it is closed only in finally.
@@ -79,6 +79,9 @@ namespace MapLib.Sky.Help
                 // than the image. If none fits, the last size, 10, is kept.
                 for (int i = 0; i < sizes.Length; i++)
                 {
+                    // A size that did not fit is let go before the next is tried.
+                    if (crFont != null)
+                        crFont.Dispose();
                     crFont = new Font("arial", sizes[i], FontStyle.Bold);
                     crSize = g.MeasureString(waterWords, crFont);
                     if ((ushort)crSize.Width < (ushort)width)
@@ -102,6 +105,8 @@ namespace MapLib.Sky.Help
                 // text is white.
                 SolidBrush semiTransBrush = new SolidBrush(Color.FromArgb(intAlpha, 255, 255, 255));
                 g.DrawString(waterWords, crFont, semiTransBrush, new PointF(X + 1, Y + 1), StrFormat);
+                crFont.Dispose();
+                semiTransBrush.Dispose();
 
                 //dispose
                 g.Dispose();
@@ -186,7 +191,7 @@ namespace MapLib.Sky.Help
             {
 
                 //对需要添加水印图片进行初始化
-                FileStream fs = new FileStream(sourcePicture, FileMode.Open);
+                FileStream fs = new FileStream(sourcePicture, FileMode.Open, FileAccess.Read);
                 byte[] imgBytesIn = new byte[int.Parse(fs.Length.ToString())];
                 fs.Read(imgBytesIn, 0, int.Parse(fs.Length.ToString()));
                 fs.Close();
@@ -206,7 +211,7 @@ namespace MapLib.Sky.Help
                 g.DrawImage(imgPhoto, new System.Drawing.Rectangle(0, 0, photoWidth, photoHeight), 0, 0, photoWidth, photoHeight, GraphicsUnit.Pixel);
 
                 //加载需要添加的水印图片
-                fs = new FileStream(InsPicture, FileMode.Open);
+                fs = new FileStream(InsPicture, FileMode.Open, FileAccess.Read);
                 byte[] imgBytesInIns = new byte[int.Parse(fs.Length.ToString())];
                 fs.Read(imgBytesInIns, 0, int.Parse(fs.Length.ToString()));
                 fs.Close();
@@ -283,6 +288,10 @@ namespace MapLib.Sky.Help
                 if (imgPhoto != null)
                 {
                     imgPhoto.Dispose();
+                }
+                if (imgWatermark != null)
+                {
+                    imgWatermark.Dispose();
                 }
                 if (g != null)
                 {
@@ -419,6 +428,8 @@ namespace MapLib.Sky.Help
                 // transparent.
                 SolidBrush semiTransBrush = new SolidBrush(Color.FromArgb(intAlpha, 0, 255, 0));
                 g.DrawString(waterWords, crFont, semiTransBrush, new PointF(X + 1, Y + 1), StrFormat);
+                crFont.Dispose();
+                semiTransBrush.Dispose();
 
                 //dispose
                 g.Dispose();

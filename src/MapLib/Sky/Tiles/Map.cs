@@ -80,7 +80,7 @@ namespace MapLib.Sky.Tiles
                 }//百度街道图
                 else
                 {
-                    url += "u=x=" + row + ";y==" + col + ";z=" + zoom + ";v=009;type=sate&fm=46&udt=20130506";
+                    url += "u=x=" + row + ";y=" + col + ";z=" + zoom + ";v=009;type=sate&fm=46&udt=20130506";
                 }//百度卫星图
             }
             else
@@ -195,6 +195,7 @@ namespace MapLib.Sky.Tiles
         internal Image GetUrlMap(string url)
         {
             Image myImage = null;
+            HttpWebResponse myWebResponse = null;
             HttpWebRequest myWebRequest = (HttpWebRequest)HttpWebRequest.Create(url);
 
             // The timeout is in milliseconds, so 20 * 1000 is 20 seconds.
@@ -205,7 +206,7 @@ namespace MapLib.Sky.Tiles
             myWebRequest.KeepAlive = true;
             try
             {
-                HttpWebResponse myWebResponse = myWebRequest.GetResponse() as HttpWebResponse;
+                myWebResponse = myWebRequest.GetResponse() as HttpWebResponse;
                 Stream stream = myWebResponse.GetResponseStream();
                 // When stop is set the response is still read and closed, but no image is decoded.
                 if (!this.stop)
@@ -220,6 +221,9 @@ namespace MapLib.Sky.Tiles
             }
             finally
             {
+                // A body that cannot be decoded still releases the connection.
+                if (myWebResponse != null)
+                    myWebResponse.Close();
                 myWebRequest = null;
             }
             return myImage;
@@ -426,7 +430,7 @@ namespace Sky.Help
 
             imageIndex.Id = ireader.ReadUInt32();
             imageIndex.DataOffset = ireader.ReadUInt32();
-            imageIndex.DataLen = ireader.ReadInt16();
+            imageIndex.DataLen = ireader.ReadUInt16();
 
             return imageIndex;
         }
@@ -437,6 +441,9 @@ namespace Sky.Help
          */
         public void ClearCache()
         {
+            // The open files are closed first, so they can be deleted; the next GetInstance
+            // makes them anew.
+            Close();
             File.Delete(indexFileName);
             File.Delete(dataFileName);
         }
@@ -444,8 +451,9 @@ namespace Sky.Help
         //计算指定图片的id
         public uint HashId(int x, int y, int zoom)
         {
-            // Example: x=1, y=2, zoom=3 gives 3 + 14 + 33 = 50.
-            return (uint)(x * 3 + y * 7 + zoom * 11);
+            // The tiles of every lower zoom come first, then this zoom's rows, so no two tiles share
+            // an id up to zoom 15. Example: x=1, y=2, zoom=3 gives (64 - 1) / 3 + 2 * 8 + 1 = 38.
+            return (uint)(((1L << (2 * zoom)) - 1) / 3 + (long)y * (1L << zoom) + x);
         }
 
         //保存指定的地图到索引文件中
@@ -467,6 +475,11 @@ namespace Sky.Help
                 }
                 offset += ImageIndex.INDEX_SIZE;
             }
+            // Every slot to the end of the file is taken, so a new one is added there.
+            if (iindex == null)
+            {
+                iindex = new ImageIndex();
+            }
             // Image bytes are always appended at the end of the data file; the offset is stored as
             // a 32-bit unsigned value.
             uint datapos = (uint)dwriter.Seek(0, SeekOrigin.End);
@@ -474,8 +487,8 @@ namespace Sky.Help
             dwriter.Flush();
             uint id = HashId(x, y, zoom);
             iindex.Id = id;
-            // The length is stored as a signed 16-bit value.
-            iindex.DataLen = (short)imageBytes.Length;
+            // The length is stored as an unsigned 16-bit value, so a tile of up to 65535 bytes.
+            iindex.DataLen = (ushort)imageBytes.Length;
             iindex.DataOffset = datapos;
             WriteImageIndex(iindex, offset);
         }
@@ -590,10 +603,12 @@ namespace Sky.Help
                     Color p = bmp.GetPixel(x, y);
                     if (!p.Equals(first))
                     {
+                        bmp.Dispose();
                         return Color.Empty;
                     }
                 }
             }
+            bmp.Dispose();
             return first;
         }
         //判断是否为单一颜色的图片
@@ -609,10 +624,12 @@ namespace Sky.Help
                     Color p = bmp.GetPixel(x, y);
                     if (!p.Equals(c))
                     {
+                        bmp.Dispose();
                         return false;
                     }
                 }
             }
+            bmp.Dispose();
             return true;
         }
     }
@@ -630,7 +647,7 @@ namespace Sky.Help
 
         private uint dataOffset; //图片数据的偏移位置 (int)
 
-        private short dataLen;  //图片数据的长度 (short)
+        private ushort dataLen;  //图片数据的长度 (ushort)
 
         //获取地图的ID
         public uint Id
@@ -657,7 +674,7 @@ namespace Sky.Help
             }
         }
         //获取数据的长度
-        public short DataLen
+        public ushort DataLen
         {
             get
             {
