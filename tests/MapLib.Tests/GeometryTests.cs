@@ -45,6 +45,9 @@ namespace MapLib.Tests
             Utils.GeodesicLine(new LonLat(0, 0), new LonLat(-1, 0), ref dist, ref angle);
             Assert.InRange(dist, DegreeOfLongitudeAtEquator - 50, DegreeOfLongitudeAtEquator + 50);
             Assert.Equal(-Math.PI / 2, angle, 6);
+            // The radian overload gives the same east-west arc.
+            Utils.GeodesicLine(0, 0, 0, -Math.PI / 180, ref dist, ref angle);
+            Assert.InRange(dist, DegreeOfLongitudeAtEquator - 50, DegreeOfLongitudeAtEquator + 50);
 
             double length = 0;
             Utils.GeodesicLine(new[] { new LonLat(0, 0), new LonLat(1, 0), new LonLat(2, 0) }, ref length);

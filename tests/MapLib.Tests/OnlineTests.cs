@@ -261,6 +261,11 @@ namespace MapLib.Tests
                 stopped.Start();
                 Assert.Equal(1, completed.Count(c => c == "Stopped"));
                 Assert.False(Directory.Exists(Path.Combine(save, "Stopped", "location")));
+
+                // The second type of a task writes the same .GCPS as a task of that type alone.
+                Download(save, "Satellite", new List<MapType> { MapType.satellite }, completed);
+                Assert.Equal(File.ReadAllBytes(Path.Combine(save, "Satellite", "satellite", "satellite.GCPS")),
+                    File.ReadAllBytes(Path.Combine(save, "Beijing", "satellite", "satellite.GCPS")));
             }
         }
 
@@ -319,6 +324,12 @@ namespace MapLib.Tests
                     Assert.True(File.Exists(Path.Combine(folder, "baidumap.GCPS")));
                     Assert.True(File.Exists(Path.Combine(folder, "baidumap.GCP")));
                     Assert.EndsWith(",baidumap,", File.ReadAllLines(Path.Combine(save, "Baidu.dat")).Last());
+
+                    // A corner that the service cannot convert, such as the pole, is retried ten
+                    // times, then the task is refused.
+                    conversions = StandIn.Count("api.map.baidu.com/geoconv");
+                    Assert.Throws<System.Exception>(() => new GMapDownLoader(116.40, 90, 116.45, 39.90, 10, 11, save, new List<MapType> { MapType.baidumap }));
+                    Assert.Equal(conversions + 12, StandIn.Count("api.map.baidu.com/geoconv"));
                 }
                 finally
                 {

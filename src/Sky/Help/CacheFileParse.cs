@@ -76,7 +76,7 @@ namespace Sky.Help
             ImageIndex ind = new ImageIndex();
             int c = 0;
 
-            // ReadIndex returns null only when the position equals the stream length exactly.
+            // ReadIndex returns null when less than a whole record is left.
             while ((ind = this.ReadIndex()) != null)
             {
                 c++;
@@ -123,7 +123,7 @@ namespace Sky.Help
 
         private ImageIndex ReadIndex()
         {
-            if (ireader.BaseStream.Position == ireader.BaseStream.Length)
+            if (ireader.BaseStream.Length - ireader.BaseStream.Position < ImageIndex.INDEX_SIZE)
             {
                 return null;
             }

@@ -445,15 +445,14 @@ namespace Sky.Help
                 strDiskSpace = "0";
                 if (AllNum.ToString().Length >= 7)
                 {
-                    // The estimate takes 32 KB per tile. The division is integer math before the
-                    // float assignment, so 3,000,000 tiles give 3000000/1024/1024 = 2, times 32,
-                    // shown as "64GB".
-                    disksize = AllNum / 1024 / 1024 * 32;
+                    // The estimate takes 32 KB per tile, multiplied before the integer divisions,
+                    // so 3,000,000 tiles give 3000000*32/1024/1024 = 91, shown as "91GB".
+                    disksize = (long)AllNum * 32 / 1024 / 1024;
                     strDiskSpace = (disksize).ToString() + "GB";
                 }
                 else if (AllNum.ToString().Length >= 4)
                 {
-                    disksize = AllNum / 1024 * 32;
+                    disksize = AllNum * 32 / 1024;
                     strDiskSpace = (disksize).ToString() + "MB";
                 }
                 else
@@ -465,16 +464,19 @@ namespace Sky.Help
             else
             {
                 // The Baidu path converts the corners through the online geoconv service. A [0,0]
-                // result means the lookup failed, so it is repeated. The loop does not end while
-                // the service keeps failing.
+                // result means the lookup failed, so it is repeated, ten times in all at most;
+                // then the service is taken as failing and the task is refused.
+                int tries = 0;
                 double[] xy = GetBaiduPixel(left, bottom);
                 while (xy[0] * xy[1] <= 0 && (left * bottom) > 0L)
                 {
+                    if (++tries > 10) { throw (new Exception("The coordinate service gives no answer.")); }
                     xy = GetBaiduPixel(left, bottom);
                 }
                 double[] xy1 = GetBaiduPixel(right, top);
-                while (xy1[0] * xy1[1] <= 0 && (left * bottom) > 0L)
+                while (xy1[0] * xy1[1] <= 0 && (right * top) > 0L)
                 {
+                    if (++tries > 10) { throw (new Exception("The coordinate service gives no answer.")); }
                     xy1 = GetBaiduPixel(right, top);
                 }
                 int[] temp5 = new int[2];
@@ -506,11 +508,13 @@ namespace Sky.Help
                 double[] LL = GetBaiduLonLat(lx, ly);
                 while (LL[0] * LL[1] <= 0 && (lx * ly) > 0L)
                 {
+                    if (++tries > 10) { throw (new Exception("The coordinate service gives no answer.")); }
                     LL = GetBaiduLonLat(lx, ly);
                 }
                 double[] RR = GetBaiduLonLat(rx, ry);
                 while (RR[0] * RR[1] <= 0 && (rx * ry) > 0L)
                 {
+                    if (++tries > 10) { throw (new Exception("The coordinate service gives no answer.")); }
                     RR = GetBaiduLonLat(rx, ry);
                 }
 
@@ -564,12 +568,12 @@ namespace Sky.Help
                     strDiskSpace = "0";
                     if (AllNum.ToString().Length >= 7)
                     {
-                        disksize = AllNum / 1024 / 1024 * 32;
+                        disksize = (long)AllNum * 32 / 1024 / 1024;
                         strDiskSpace = (disksize).ToString() + "GB";
                     }
                     else if (AllNum.ToString().Length >= 4)
                     {
-                        disksize = AllNum / 1024 * 32;
+                        disksize = AllNum * 32 / 1024;
                         strDiskSpace = (disksize).ToString() + "MB";
                     }
                     else
@@ -838,13 +842,15 @@ namespace Sky.Help
                                     mapimage = Image.FromStream(ms);
                                 }
                             }
+                            // A tile whose download failed leaves mapimage null; it writes no JPEG
+                            // and no index entry, as on the Baidu path.
+                            if (null == mapimage) { continue; }
                             // Existing JPEG files are not overwritten, so a rerun keeps the first
                             // copy.
                             string jpgpath = LeveliPath + '\\' + level + '_' + x + '_' + y + ".jpg";
                             
                             if (!File.Exists(jpgpath))
                             {
-                                // A tile whose download failed leaves mapimage null here.
                                 using (FileStream file = File.Create(jpgpath)) mapimage.Save(file, mapimage.RawFormat);
                             }
                             #region 创建GCP形式的数据
@@ -865,21 +871,21 @@ namespace Sky.Help
                             }
                             strlistByte.Add(PngByte);
                             strlistByteLen.Add(PngByte.Length);
+                            mapimage.Dispose();
                             #endregion
                             CompletedNum += 1;
                             DateTime Nowtime = DateTime.Now;
                             TimeSpan span = Nowtime.Subtract(Lasttime);
                             Lasttime = DateTime.Now;
-                            // TimeSpan.Milliseconds is only the 0..999 millisecond part, not the
-                            // total. Speed is tiles per second based on that part. A gap of 0 ms
-                            // counts as 1000.
-                            if (span.Milliseconds <= 0)
+                            // Speed is tiles per second from the whole gap since the last tile. A
+                            // gap of 0 ms counts as 1000.
+                            if (span.TotalMilliseconds <= 0)
                             {
                                 Speed = 1000;
                             }
                             else
                             {
-                                Speed = 1000f / span.Milliseconds;
+                                Speed = 1000f / (float)span.TotalMilliseconds;
                             }
                         }
                     }
@@ -988,8 +994,8 @@ namespace Sky.Help
                     GCPSLen.Add(Byte.Length);
                 }
                 // As in the level index, the first level writes no offset, and later levels write
-                // an int64 offset. y_ALLfloor_offset is never reset in this class, so it carries
-                // over into the next map type and the next Start.
+                // an int64 offset. y_ALLfloor_offset starts again at 0 for each map type.
+                y_ALLfloor_offset = 0;
                 foreach (int LL in GCPSLen)
                 {
                     if (m_ALLFloor != (grid.Count * 8) && m_ALLFloor > 0)
@@ -1127,13 +1133,13 @@ namespace Sky.Help
                                             DateTime Nowtime = DateTime.Now;
                                             TimeSpan span = Nowtime.Subtract(Lasttime);
                                             Lasttime = DateTime.Now;
-                                            if (span.Milliseconds <= 0)
+                                            if (span.TotalMilliseconds <= 0)
                                             {
                                                 Speed = 1000;
                                             }
                                             else
                                             {
-                                                Speed = 1000f / span.Milliseconds;
+                                                Speed = 1000f / (float)span.TotalMilliseconds;
                                             }
                                         }
                                         image1.Dispose();
@@ -1170,18 +1176,19 @@ namespace Sky.Help
                                         }
                                         strlistByte.Add(PngByte);
                                         strlistByteLen.Add(PngByte.Length);
+                                        mapimage.Dispose();
                                         #endregion
                                         CompletedNum += 1;
                                         DateTime Nowtime = DateTime.Now;
                                         TimeSpan span = Nowtime.Subtract(Lasttime);
                                         Lasttime = DateTime.Now;
-                                        if (span.Milliseconds <= 0)
+                                        if (span.TotalMilliseconds <= 0)
                                         {
                                             Speed = 1000;
                                         }
                                         else
                                         {
-                                            Speed = 1000f / span.Milliseconds;
+                                            Speed = 1000f / (float)span.TotalMilliseconds;
                                         }
                                     }
                                 }
@@ -1281,6 +1288,7 @@ namespace Sky.Help
                     GCPSbytes.Add(Byte);
                     GCPSLen.Add(Byte.Length);
                 }
+                y_ALLfloor_offset = 0;
                 foreach (int LL in GCPSLen)
                 {
                     if (m_ALLFloor != (grid.Count * 8) && m_ALLFloor > 0)
@@ -1367,6 +1375,7 @@ namespace Sky.Help
         internal Image GetUrlMap(string url)
         {
             Image image = null;
+            HttpWebResponse httpWebResponse = null;
             HttpWebRequest httpWebRequest = WebRequest.Create(url) as HttpWebRequest;
             // Timeout is in milliseconds: 100000 is 100 seconds.
             httpWebRequest.Timeout = 100000;                // 超时：100秒
@@ -1375,7 +1384,7 @@ namespace Sky.Help
             httpWebRequest.KeepAlive = true;
             try
             {
-                HttpWebResponse httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse;
+                httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse;
                 Stream stream = httpWebResponse.GetResponseStream();
 
                 image = Image.FromStream(stream);
@@ -1391,6 +1400,9 @@ namespace Sky.Help
             }
             finally
             {
+                // A body that cannot be decoded still releases the connection.
+                if (httpWebResponse != null)
+                    httpWebResponse.Close();
                 httpWebRequest = null;
             }
             return image;
@@ -1496,18 +1508,18 @@ namespace Sky.Help
             }
         }
         /// <summary>
-        /// Returns {x, y} from the service, or {0, 0} when the reply fails or cannot be parsed.
-        /// Callers loop on a zero product to retry.
+        /// Returns {x, y} from the service, or {0, 0} when the request or the reply fails or
+        /// cannot be parsed. Callers loop on a zero product to retry.
         /// </summary>
         public double[] GetBaiduPixel(double lon, double lat)
         {
             string getUrl = "http://api.map.baidu.com/geoconv/v1/?coords=" + lon + "," + lat + "&from=5&to=6&ak=YOUR_BAIDU_AK";
             var client = new WebClient();
             client.Headers.Add("user-agent", "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; .NET CLR 1.0.3705;)");
-            var responseString = client.DownloadString(getUrl);
             double[] dArr = new double[2];
             try
             {
+                var responseString = client.DownloadString(getUrl);
                 var deserialized = JsonConvert.DeserializeObject<AddressInfo>(responseString);
                 if (deserialized.status == 0)
                 {
@@ -1515,16 +1527,13 @@ namespace Sky.Help
                     dArr[1] = deserialized.result[0].Lat;
 
                 }
-                else
-                {
-                    // The retry's result is discarded, so this call still returns {0, 0}.
-                    GetBaiduPixel(lon, lat);
-                }
+                // A non-zero status leaves {0, 0}; the caller's loop retries.
             }
             catch (Exception ex)
             {
 
             }
+            client.Dispose();
             return dArr;
 
         }
@@ -1536,10 +1545,10 @@ namespace Sky.Help
             string getUrl = "http://api.map.baidu.com/geoconv/v1/?coords=" + xx + "," + yy + "&from=6&to=5&ak=YOUR_BAIDU_AK";
             var client = new WebClient();
             client.Headers.Add("user-agent", "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; .NET CLR 1.0.3705;)");
-            var responseString = client.DownloadString(getUrl);
             double[] dArr = new double[2];
             try
             {
+                var responseString = client.DownloadString(getUrl);
                 var deserialized = JsonConvert.DeserializeObject<AddressInfo>(responseString);
                 if (deserialized.status == 0)
                 {
@@ -1547,15 +1556,13 @@ namespace Sky.Help
                     dArr[1] = deserialized.result[0].Lat;
 
                 }
-                else
-                {
-                    GetBaiduPixel(xx, yy);
-                }
+                // A non-zero status leaves {0, 0}; the caller's loop retries.
             }
             catch (Exception ex)
             {
 
             }
+            client.Dispose();
             return dArr;
         }
         #endregion

@@ -39,11 +39,12 @@ namespace Sky.Help
                             input.Read(retArray,0,y_2);
                             input.Close();
                             Stream stream = new MemoryStream();
-                            BinaryWriter sw = new BinaryWriter(stream);
+                            // The writer leaves the stream open, because GDI+ needs it while the
+                            // image lives; the image is read from the stream's start.
+                            BinaryWriter sw = new BinaryWriter(stream, System.Text.Encoding.UTF8, true);
                             sw.Write(retArray);
                             sw.Flush();
-                            // The writer is closed after the Bitmap is built, and GDI+ needs the
-                            // stream to stay open while the image lives.
+                            stream.Position = 0;
                             Image image = new Bitmap(stream);
                             sw.Close();
                             return image;

@@ -61,7 +61,7 @@ namespace Sky.Help
         }
         /// <summary>
         /// Scans gif files under each zoom folder recursively and passes every image to
-        /// MapCache.GetSingleColor; the images are not disposed.
+        /// MapCache.GetSingleColor; each file is closed again after it.
         /// </summary>
         public void StartParse()
         {
@@ -74,8 +74,11 @@ namespace Sky.Help
                 foreach (string filePath in filenames)
                 {
                     string idx = Path.GetFileNameWithoutExtension(filePath);
-                    Image bmp = Image.FromStream(File.OpenRead(filePath));
-                    MapCache.GetSingleColor(bmp);
+                    using (Stream file = File.OpenRead(filePath))
+                    using (Image bmp = Image.FromStream(file))
+                    {
+                        MapCache.GetSingleColor(bmp);
+                    }
                 }
             }
         }

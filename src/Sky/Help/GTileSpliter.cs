@@ -134,9 +134,11 @@ namespace Sky.Help
                             {
                                 using (FileStream file = File.Create(path + name + "." + imageFormat)) pic.Save(file, imgf);
                             }
+                            pic.Dispose();
                             this.spliter.num++;
                         }
                     }
+                    imgPhoto.Dispose();
                     return;
                 }
                 string imgFileName = pFileName;
@@ -176,8 +178,10 @@ namespace Sky.Help
                         {
                             using (FileStream file = File.Create(path + name + "." + imageFormat)) pic.Save(file, imgf);
                         }
+                        pic.Dispose();
                     }
                 }
+                imgPhoto.Dispose();
             }
         }
         #endregion

@@ -164,7 +164,7 @@ namespace Sky.Help
 
             double c = Math.Pow(1 - f * Math.Pow(Math.Sin(lat), 2), 0.5);
             double Rm = a / c;
-            double Rn = Math.Pow(c * (1 + pow2 * pow2), 0.5);    //卯酉圈带曲率半径     
+            double Rn = Math.Pow(c * c * (1 + pow2 * pow2), 0.5);    //卯酉圈带曲率半径     
 
             double Mm = Rm * Math.Cos(lat);                         //计算经度L方向上的弧长系数
             double Ma = Mm * (1 - m * m - 9 * m * m * t * t) / 24;
@@ -185,9 +185,13 @@ namespace Sky.Help
             double Bz = Bg * B + Ba * L * L * B + Bc * Math.Pow(B, 3);
 
             // Atan2 keeps the quadrant of the bearing; dividing by its cosine fails when C is
-            // zero, which only the LonLat overload handles.
+            // zero, so an east-west segment takes the longitude arc, as the LonLat overload does.
             angle = Math.Atan2(A, C);           //计算方位角
             dist = C / Math.Cos(angle);         //计算长度, 大地线
+            if (C == 0)
+            {
+                dist = Math.Abs(A);
+            }
             // Half the azimuth correction is subtracted so the angle applies at the start point
             // rather than at the mean latitude.
             angle = angle - 0.5 * Bz;
@@ -364,7 +368,7 @@ namespace Sky.Help
 
             double c = Math.Pow(1 - f * Math.Pow(Math.Sin(lat), 2), 0.5);
             double Rm = a / c;
-            double Rn = Math.Pow(c * (1 + pow2 * pow2), 0.5);    //卯酉圈带曲率半径     
+            double Rn = Math.Pow(c * c * (1 + pow2 * pow2), 0.5);    //卯酉圈带曲率半径     
 
             double Mm = Rm * Math.Cos(lat);                         //计算经度L方向上的弧长系数
             double Ma = Mm * (1 - m * m - 9 * m * m * t * t) / 24;
@@ -427,7 +431,7 @@ namespace Sky.Help
 
             double c = Math.Pow(1 - f * Math.Pow(Math.Sin(lat), 2), 0.5);
             double Rm = a / c;
-            double Rn = Math.Pow(c * (1 + pow2 * pow2), 0.5);    //卯酉圈带曲率半径     
+            double Rn = Math.Pow(c * c * (1 + pow2 * pow2), 0.5);    //卯酉圈带曲率半径     
 
             double Mm = Rm * Math.Cos(lat);                         //计算经度L方向上的弧长系数
             double Ma = Mm * (1 - m * m - 9 * m * m * t * t) / 24;
