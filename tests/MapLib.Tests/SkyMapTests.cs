@@ -109,6 +109,11 @@ namespace MapLib.Tests
                 Assert.Equal(11, layer.Zoom);
                 Assert.Equal(cells, layer.Grid.Keys.ToList());
 
+                // The pixel form takes its centre at the zoom it is given.
+                Pixel at10 = Utils.LonlatToProjectPixelPoint(Beijing, 10);
+                layer.SetCenter(at10.X, at10.Y, 10);
+                AssertNear(Beijing, layer.GetCenter(), 10);
+
                 // A narrower panel keeps the same map point in its middle.
                 Pixel centre = layer.ScreenPointToProjectPixelPoint(new Point(300, 200));
                 panel.Width = 400;

@@ -314,7 +314,8 @@ namespace Sky.Layers
                 return;
             }
             projectPixelCenter = new BaseTypes.Pixel(x, y);
-            lgCenter = Help.Utils.ProjectPixelPointToLonLat(projectPixelCenter, Zoom);
+            // The pixel belongs to the new zoom, so it is converted at that zoom.
+            lgCenter = Help.Utils.ProjectPixelPointToLonLat(projectPixelCenter, zoom);
 
             if (this.zoom != zoom)
             {

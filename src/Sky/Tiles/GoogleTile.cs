@@ -188,7 +188,8 @@ namespace Sky.Tiles
                             this.layer.TileContainer.Invoke(invoke, objs);
                         }
                     }
-                    catch (WebException)
+                    // A corrupt or truncated file leaves this tile empty; the others are drawn.
+                    catch (Exception)
                     {
                         return;
                     }
@@ -254,6 +255,9 @@ namespace Sky.Tiles
             }
             finally
             {
+                // A failed decode or save still releases the connection.
+                if (response != null)
+                    response.Close();
                 webRequest = null;
                 response = null;
             }

@@ -26,9 +26,9 @@ namespace Sky.Tools
             float w = Math.Abs(sPoint.X - e.X);
             float h = Math.Abs(sPoint.Y - e.Y);
             g.DrawRectangle(pen, Math.Min(sPoint.X, e.X), Math.Min(sPoint.Y, e.Y), w, h);
-            g.DrawLine(pen, new Point(0, 0), new Point(500, 500));
             g.Flush();
             g.Dispose();
+            pen.Dispose();
         }
         public override void MouseDown(object sender, MouseEventArgs e)
         {

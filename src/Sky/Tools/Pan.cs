@@ -33,10 +33,11 @@ namespace Sky.Tools
                 float dy = Math.Abs(sPoint.Y - e.Y);
 
 
-                g.DrawRectangle(pen, (float)sPoint.X, (float)sPoint.Y, dx, dy);
-                g.DrawLine(pen, new Point(0, 0), new Point(500, 500));
+                // From the upper-left corner, so a drag in any direction gives the dragged area.
+                g.DrawRectangle(pen, (float)Math.Min(sPoint.X, e.X), (float)Math.Min(sPoint.Y, e.Y), dx, dy);
                 g.Flush();
                 g.Dispose();
+                pen.Dispose();
                 return;
             }
 
