@@ -185,14 +185,16 @@ namespace MapLib.Files
                     // Tile must be written before CacheTime. Both statements share the same
                     // condition, so refreshing the time first would stop the row matching and the
                     // new image would never be written.
-                    // The cut-off goes in as a DateTime parameter, so it is stored text of the same
-                    // form as CacheTime and compares with it in time order.
+                    // The cut-off goes in as a DateTime parameter, so it is bound as text of the
+                    // same form as CacheTime and compares with it in time order.
                     string sql = "UPDATE '" + pTileTable + "' SET Tile=@maptile Where  CacheTime<@time and Name='" + pName + "'";
                     cmd.CommandText = sql;
                     SQLiteParameter pMaptile = new SQLiteParameter("@maptile", System.Data.DbType.Binary);
                     pMaptile.Value = buffer;
                     cmd.Parameters.Add(pMaptile);
-                    cmd.Parameters.Add(new SQLiteParameter("@time", System.Data.DbType.DateTime) { Value = timeUpdata });
+                    SQLiteParameter pTime = new SQLiteParameter("@time", System.Data.DbType.DateTime);
+                    pTime.Value = timeUpdata;
+                    cmd.Parameters.Add(pTime);
                     cmd.ExecuteNonQuery();
                     sql = "UPDATE '" + pTileTable + "' SET CacheTime=@data Where  CacheTime<@time and Name='" + pName + "'";
                     cmd.CommandText = sql;
@@ -229,7 +231,11 @@ namespace MapLib.Files
             SQLiteCommand cmd = cnn.CreateCommand();
             cmd.CommandText = Select;
             if (boolUpdata)
-                cmd.Parameters.Add(new SQLiteParameter("@time", System.Data.DbType.DateTime) { Value = timeUpdata });
+            {
+                SQLiteParameter pTime = new SQLiteParameter("@time", System.Data.DbType.DateTime);
+                pTime.Value = timeUpdata;
+                cmd.Parameters.Add(pTime);
+            }
             // This runs outside the try, so a missing zoom table throws to the caller instead of
             // returning null.
             SQLiteDataReader reader = cmd.ExecuteReader();
@@ -281,7 +287,11 @@ namespace MapLib.Files
             SQLiteCommand cmd = cnn.CreateCommand();
             cmd.CommandText = Select;
             if (boolUpdata)
-                cmd.Parameters.Add(new SQLiteParameter("@time", System.Data.DbType.DateTime) { Value = timeUpdata });
+            {
+                SQLiteParameter pTime = new SQLiteParameter("@time", System.Data.DbType.DateTime);
+                pTime.Value = timeUpdata;
+                cmd.Parameters.Add(pTime);
+            }
             SQLiteDataReader reader = cmd.ExecuteReader();
             try
             {
