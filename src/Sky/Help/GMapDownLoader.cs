@@ -323,7 +323,7 @@ namespace Sky.Help
                     double n = temp5[1];
                     double PI = Math.PI;
                     double p = Math.Pow(2, zoomMin);
-                    // Lines 290 to 296 turn a tile row back into latitude. With k = 1 - 2n/2^z,
+                    // The lines below turn a tile row back into latitude. With k = 1 - 2n/2^z,
                     // the latitude is asin((e^(2πk) - 1) / (e^(2πk) + 1)). For example, z 1 and
                     // row 0 give k = 1 and about 85.0511 degrees. Row 1 at z 1 gives k = 0 and
                     // latitude 0.
