@@ -482,20 +482,19 @@ namespace Sky.Help
                 int[] temp5 = new int[2];
                 int[] temp6 = new int[2];
 
-                // Index 0 of each result is the pixel x and index 1 the pixel y. These names carry
-                // x and y of the two corners: T_left and T_top are x values, T_right and T_bottom
-                // are y values.
-                double T_left = xy[0];
-                double T_right = xy1[1];
-                double T_top = xy1[0];
-                double T_bottom = xy[1];
+                // Index 0 of each result is the pixel x and index 1 the pixel y; xy is the
+                // left-bottom corner and xy1 the right-top one.
+                double leftX = xy[0];
+                double topY = xy1[1];
+                double rightX = xy1[0];
+                double bottomY = xy[1];
 
                 // Pixel coordinates are at level 18. A tile index at zoomMin is pixel * 2^(zoomMin
                 // - 18) / 256, truncated toward zero.
-                temp5[0] = (int)((T_left * Math.Pow(2, zoomMin - 18)) / 256);
-                temp5[1] = (int)((T_bottom * Math.Pow(2, zoomMin - 18)) / 256);
-                temp6[0] = (int)((T_top * Math.Pow(2, zoomMin - 18)) / 256);
-                temp6[1] = (int)((T_right * Math.Pow(2, zoomMin - 18)) / 256);
+                temp5[0] = (int)((leftX * Math.Pow(2, zoomMin - 18)) / 256);
+                temp5[1] = (int)((bottomY * Math.Pow(2, zoomMin - 18)) / 256);
+                temp6[0] = (int)((rightX * Math.Pow(2, zoomMin - 18)) / 256);
+                temp6[1] = (int)((topY * Math.Pow(2, zoomMin - 18)) / 256);
 
                 // Back from tile corners to level-18 pixels. The far corner uses tile + 1 so the
                 // box covers whole tiles.
