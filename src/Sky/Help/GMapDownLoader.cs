@@ -310,17 +310,17 @@ namespace Sky.Help
 
             if (IsBaiduMap == false)
             {
-                int[] temp7;
-                int[] temp8;
+                int[] startTile;
+                int[] endTile;
                 if (this.IsFileDownLoad == false)
                 {
-                    int[] temp5 = coord_to_tile(left, top, zoomMin);
-                    int[] temp6 = coord_to_tile(right, bottom, zoomMin);
+                    int[] leftTopTile = coord_to_tile(left, top, zoomMin);
+                    int[] rightBottomTile = coord_to_tile(right, bottom, zoomMin);
 
                     // Left edge of the zoomMin tile that holds the left input, as longitude: tile
                     // x / 2^zoomMin * 360 - 180. For example, zoomMin 3 and tile x 2 give -90.
-                    Point_Left = (temp5[0] / Math.Pow(2, zoomMin)) * 360 - 180;
-                    double n = temp5[1];
+                    Point_Left = (leftTopTile[0] / Math.Pow(2, zoomMin)) * 360 - 180;
+                    double n = leftTopTile[1];
                     double PI = Math.PI;
                     double p = Math.Pow(2, zoomMin);
                     // The lines below turn a tile row back into latitude. With k = 1 - 2n/2^z,
@@ -337,8 +337,8 @@ namespace Sky.Help
 
                     // The right and bottom edges use tile index + 1, so the box covers the whole
                     // last tile, not just the corner that was given.
-                    Point_Right = ((temp6[0] + 1) / Math.Pow(2, zoomMin)) * 360 - 180;
-                    double n1 = temp6[1] + 1;
+                    Point_Right = ((rightBottomTile[0] + 1) / Math.Pow(2, zoomMin)) * 360 - 180;
+                    double n1 = rightBottomTile[1] + 1;
                     double p3 = n1 * 2 / p;
                     double p4 = (1 - p3) * PI;
                     p4 = p4 * 2;
@@ -346,10 +346,10 @@ namespace Sky.Help
                     double l2 = Math.Asin((ep1 - 1) / (ep1 + 1));
                     Point_Bottom = l2 * 180 / PI;
 
-                    // Re-deriving the tiles from the snapped edges gives temp7 and temp8, the tile
-                    // span that every zoom level below is scaled from.
-                    temp7 = coord_to_tile(Point_Left, Point_Top, zoomMin);
-                    temp8 = coord_to_tile(Point_Right, Point_Bottom, zoomMin);
+                    // Re-deriving the tiles from the snapped edges gives startTile and endTile, the
+                    // tile span that every zoom level below is scaled from.
+                    startTile = coord_to_tile(Point_Left, Point_Top, zoomMin);
+                    endTile = coord_to_tile(Point_Right, Point_Bottom, zoomMin);
                     // Top is truncated downward and bottom rounded upward at 13 decimals. The
                     // written edges then stay inside the tile rows they came from.
                     double d = Point_Top * 10000000000000;
@@ -363,12 +363,12 @@ namespace Sky.Help
                 {
                     // In file-driven tasks only the top and bottom are snapped to tile rows. Left
                     // and right keep the task's own longitudes.
-                    int[] temp5 = coord_to_tile(left, top, zoomMin);
-                    int[] temp6 = coord_to_tile(right, bottom, zoomMin);
+                    int[] leftTopTile = coord_to_tile(left, top, zoomMin);
+                    int[] rightBottomTile = coord_to_tile(right, bottom, zoomMin);
 
 
                     Point_Left = left;
-                    double n = temp5[1];
+                    double n = leftTopTile[1];
                     double PI = Math.PI;
                     double p = Math.Pow(2, zoomMin);
                     double p1 = n * 2 / p;
@@ -380,7 +380,7 @@ namespace Sky.Help
                     Point_Top = l1 * 180 / PI;
 
                     Point_Right = right;
-                    double n1 = temp6[1] + 1;
+                    double n1 = rightBottomTile[1] + 1;
                     double p3 = n1 * 2 / p;
                     double p4 = (1 - p3) * PI;
                     p4 = p4 * 2;
@@ -388,34 +388,33 @@ namespace Sky.Help
                     double l2 = Math.Asin((ep1 - 1) / (ep1 + 1));
                     Point_Bottom = l2 * 180 / PI;
 
-                    temp7 = coord_to_tile(left, Point_Top, zoomMin);
-                    temp8 = coord_to_tile(right, Point_Bottom, zoomMin);
+                    startTile = coord_to_tile(left, Point_Top, zoomMin);
+                    endTile = coord_to_tile(right, Point_Bottom, zoomMin);
                 }
                 // Levels run from zoomMin up to zoomMax - 1; zoomMax itself gets no entry here.
                 // Each step down in zoom doubles the tile span in x and in y.
                 for (int i = zoomMin; i < zoomMax; i++)
                 {
-                    int tempi = i;
-                    int[] tempv1 = new int[2];
-                    int[] tempv2 = new int[2];
-                    // Example: temp7 = (3,5), temp8 = (4,6), zoomMin 3, i 5. The factor is 4, so
-                    // the start is (12,20), the end x is 11 + 2*4 = 19 and the end y is 19 + 2*4 =
-                    // 27. That gives 8*8 = 64 tiles.
-                    tempv1[0] = Convert.ToInt32(temp7[0] * Math.Pow(2, i - zoomMin));//起点瓦片X
-                    tempv1[1] = Convert.ToInt32(temp7[1] * Math.Pow(2, i - zoomMin));//起点瓦片Y
-                    tempv2[0] = Convert.ToInt32((tempv1[0] - 1) + ((temp8[0] - temp7[0] + 1) * Math.Pow(2, i - zoomMin)));//终点瓦片X
-                    tempv2[1] = Convert.ToInt32((tempv1[1] - 1) + ((temp8[1] - temp7[1] + 1) * Math.Pow(2, i - zoomMin)));//终点瓦片Y
-                    int tasknum = Convert.ToInt32((temp8[0] - temp7[0] + 1) * Math.Pow(2, i - zoomMin) * (temp8[1] - temp7[1] + 1) * Math.Pow(2, i - zoomMin));
+                    int[] levelStart = new int[2];
+                    int[] levelEnd = new int[2];
+                    // Example: startTile = (3,5), endTile = (4,6), zoomMin 3, i 5. The factor is 4,
+                    // so the start is (12,20), the end x is 11 + 2*4 = 19 and the end y is 19 +
+                    // 2*4 = 27. That gives 8*8 = 64 tiles.
+                    levelStart[0] = Convert.ToInt32(startTile[0] * Math.Pow(2, i - zoomMin));//起点瓦片X
+                    levelStart[1] = Convert.ToInt32(startTile[1] * Math.Pow(2, i - zoomMin));//起点瓦片Y
+                    levelEnd[0] = Convert.ToInt32((levelStart[0] - 1) + ((endTile[0] - startTile[0] + 1) * Math.Pow(2, i - zoomMin)));//终点瓦片X
+                    levelEnd[1] = Convert.ToInt32((levelStart[1] - 1) + ((endTile[1] - startTile[1] + 1) * Math.Pow(2, i - zoomMin)));//终点瓦片Y
+                    int tasknum = Convert.ToInt32((endTile[0] - startTile[0] + 1) * Math.Pow(2, i - zoomMin) * (endTile[1] - startTile[1] + 1) * Math.Pow(2, i - zoomMin));
                     // grid holds {xStart, xEnd, yStart, yEnd}, inclusive tile indices, keyed by
                     // zoom level.
-                    grid.Add(tempi, new int[] { tempv1[0], tempv2[0], tempv1[1], tempv2[1] });
-                    int[] tempIntarray = new int[2];
-                    tempIntarray[0] = Convert.ToInt32((temp8[0] - temp7[0] + 1) * Math.Pow(2, i - zoomMin));
-                    tempIntarray[1] = Convert.ToInt32((temp8[1] - temp7[1] + 1) * Math.Pow(2, i - zoomMin));
+                    grid.Add(i, new int[] { levelStart[0], levelEnd[0], levelStart[1], levelEnd[1] });
+                    int[] levelSize = new int[2];
+                    levelSize[0] = Convert.ToInt32((endTile[0] - startTile[0] + 1) * Math.Pow(2, i - zoomMin));
+                    levelSize[1] = Convert.ToInt32((endTile[1] - startTile[1] + 1) * Math.Pow(2, i - zoomMin));
                     // Gcp_grid is keyed in reverse: the deepest level (zoomMax - 1) gets key 0.
                     // Start(MapType) reads Gcp_grid[0] as the finest level and walks keys
                     // 0..Count-1 from fine to coarse.
-                    Gcp_grid.Add((zoomMax - 1) - tempi, tempIntarray);
+                    Gcp_grid.Add((zoomMax - 1) - i, levelSize);
                     TaskNum += tasknum;
                 }
                 // Total tiles over all map types. Each type downloads the same grid.
@@ -425,12 +424,12 @@ namespace Sky.Help
                 // 123456 gives " 123 456".
                 if (AllNum.ToString().Length >= 3)
                 {
-                    char[] MM = AllNum.ToString().ToCharArray();
-                    int L1 = MM.Length;
-                    strAllNum = MM[L1 - 1].ToString();
-                    for (int j = 2; j <= L1; j++)
+                    char[] digits = AllNum.ToString().ToCharArray();
+                    int digitCount = digits.Length;
+                    strAllNum = digits[digitCount - 1].ToString();
+                    for (int j = 2; j <= digitCount; j++)
                     {
-                        strAllNum = MM[L1 - j].ToString() + strAllNum;
+                        strAllNum = digits[digitCount - j].ToString() + strAllNum;
                         if (j % 3 == 0)
                         {
                             strAllNum = " " + strAllNum;
@@ -479,8 +478,8 @@ namespace Sky.Help
                     if (++tries > 10) { throw (new Exception("The coordinate service gives no answer.")); }
                     xy1 = GetBaiduPixel(right, top);
                 }
-                int[] temp5 = new int[2];
-                int[] temp6 = new int[2];
+                int[] startTile = new int[2];
+                int[] endTile = new int[2];
 
                 // Index 0 of each result is the pixel x and index 1 the pixel y; xy is the
                 // left-bottom corner and xy1 the right-top one.
@@ -491,17 +490,17 @@ namespace Sky.Help
 
                 // Pixel coordinates are at level 18. A tile index at zoomMin is pixel * 2^(zoomMin
                 // - 18) / 256, truncated toward zero.
-                temp5[0] = (int)((leftX * Math.Pow(2, zoomMin - 18)) / 256);
-                temp5[1] = (int)((bottomY * Math.Pow(2, zoomMin - 18)) / 256);
-                temp6[0] = (int)((rightX * Math.Pow(2, zoomMin - 18)) / 256);
-                temp6[1] = (int)((topY * Math.Pow(2, zoomMin - 18)) / 256);
+                startTile[0] = (int)((leftX * Math.Pow(2, zoomMin - 18)) / 256);
+                startTile[1] = (int)((bottomY * Math.Pow(2, zoomMin - 18)) / 256);
+                endTile[0] = (int)((rightX * Math.Pow(2, zoomMin - 18)) / 256);
+                endTile[1] = (int)((topY * Math.Pow(2, zoomMin - 18)) / 256);
 
                 // Back from tile corners to level-18 pixels. The far corner uses tile + 1 so the
                 // box covers whole tiles.
-                double lx = (temp5[0] * Math.Pow(2, 18 - zoomMin)) * 256;
-                double ly = (temp5[1] * Math.Pow(2, 18 - zoomMin)) * 256;
-                double rx = ((temp6[0] + 1) * Math.Pow(2, 18 - zoomMin)) * 256;
-                double ry = ((temp6[1] + 1) * Math.Pow(2, 18 - zoomMin)) * 256;
+                double lx = (startTile[0] * Math.Pow(2, 18 - zoomMin)) * 256;
+                double ly = (startTile[1] * Math.Pow(2, 18 - zoomMin)) * 256;
+                double rx = ((endTile[0] + 1) * Math.Pow(2, 18 - zoomMin)) * 256;
+                double ry = ((endTile[1] + 1) * Math.Pow(2, 18 - zoomMin)) * 256;
 
 
                 double[] LL = GetBaiduLonLat(lx, ly);
@@ -525,21 +524,20 @@ namespace Sky.Help
                 // i, so the deepest level is again key 0.
                 for (int i = zoomMin; i <= zoomMax; i++)
                 {
-                    int tempi = i;
-                    int[] tempv1 = new int[2];
-                    int[] tempv2 = new int[2];
-                    tempv1[0] = Convert.ToInt32(temp5[0] * Math.Pow(2, i - zoomMin));//起点瓦片X
-                    tempv1[1] = Convert.ToInt32(temp5[1] * Math.Pow(2, i - zoomMin));//起点瓦片Y
-                    tempv2[0] = Convert.ToInt32((tempv1[0] - 1) + ((temp6[0] - temp5[0] + 1) * Math.Pow(2, i - zoomMin)));//终点瓦片X
-                    tempv2[1] = Convert.ToInt32((tempv1[1] - 1) + ((temp6[1] - temp5[1] + 1) * Math.Pow(2, i - zoomMin)));//终点瓦片Y
-                    int tasknum = Convert.ToInt32((temp6[0] - temp5[0] + 1) * Math.Pow(2, i - zoomMin) * (temp6[1] - temp5[1] + 1) * Math.Pow(2, i - zoomMin));
+                    int[] levelStart = new int[2];
+                    int[] levelEnd = new int[2];
+                    levelStart[0] = Convert.ToInt32(startTile[0] * Math.Pow(2, i - zoomMin));//起点瓦片X
+                    levelStart[1] = Convert.ToInt32(startTile[1] * Math.Pow(2, i - zoomMin));//起点瓦片Y
+                    levelEnd[0] = Convert.ToInt32((levelStart[0] - 1) + ((endTile[0] - startTile[0] + 1) * Math.Pow(2, i - zoomMin)));//终点瓦片X
+                    levelEnd[1] = Convert.ToInt32((levelStart[1] - 1) + ((endTile[1] - startTile[1] + 1) * Math.Pow(2, i - zoomMin)));//终点瓦片Y
+                    int tasknum = Convert.ToInt32((endTile[0] - startTile[0] + 1) * Math.Pow(2, i - zoomMin) * (endTile[1] - startTile[1] + 1) * Math.Pow(2, i - zoomMin));
                     // The y pair is stored as {.., yEnd, yStart}. The Baidu download loop then
                     // walks y downward from grid[2] to grid[3].
-                    grid.Add(tempi, new int[] { tempv1[0], tempv2[0], tempv2[1], tempv1[1] });
-                    int[] tempIntarray = new int[2];
-                    tempIntarray[0] = Convert.ToInt32((temp6[0] - temp5[0] + 1) * Math.Pow(2, i - zoomMin));
-                    tempIntarray[1] = Convert.ToInt32((temp6[1] - temp5[1] + 1) * Math.Pow(2, i - zoomMin));
-                    Gcp_grid.Add((zoomMax) - tempi, tempIntarray);
+                    grid.Add(i, new int[] { levelStart[0], levelEnd[0], levelEnd[1], levelStart[1] });
+                    int[] levelSize = new int[2];
+                    levelSize[0] = Convert.ToInt32((endTile[0] - startTile[0] + 1) * Math.Pow(2, i - zoomMin));
+                    levelSize[1] = Convert.ToInt32((endTile[1] - startTile[1] + 1) * Math.Pow(2, i - zoomMin));
+                    Gcp_grid.Add((zoomMax) - i, levelSize);
                     TaskNum += tasknum;
 
                     // These totals are recomputed on every pass. Only the values from the last
@@ -547,12 +545,12 @@ namespace Sky.Help
                     AllNum = TaskNum * mapTypes.Count;
                     if (AllNum.ToString().Length >= 3)
                     {
-                        char[] MM = AllNum.ToString().ToCharArray();
-                        int L1 = MM.Length;
-                        strAllNum = MM[L1 - 1].ToString();
-                        for (int j = 2; j <= L1; j++)
+                        char[] digits = AllNum.ToString().ToCharArray();
+                        int digitCount = digits.Length;
+                        strAllNum = digits[digitCount - 1].ToString();
+                        for (int j = 2; j <= digitCount; j++)
                         {
-                            strAllNum = MM[L1 - j].ToString() + strAllNum;
+                            strAllNum = digits[digitCount - j].ToString() + strAllNum;
                             if (j % 3 == 0)
                             {
                                 strAllNum = " " + strAllNum;
