@@ -892,16 +892,12 @@ namespace Sky.Help
                     MemoryStream Gcp1LevelStream = new MemoryStream();
                     int XCount = xy[1] - xy[0] + 1;
                     int Ycount = xy[3] - xy[2] + 1;
-                    byte[] byXcount = new byte[4096];
-                    // GetBytes replaces the 4096-byte buffer, so only 4 bytes are written.
-                    byXcount = BitConverter.GetBytes(XCount);
+                    byte[] byXcount = BitConverter.GetBytes(XCount);
                     Gcp1LevelStream.Write(byXcount, 0, byXcount.Length);                //Write xcount/写入X方向上的图片块数
-                    byte[] byYcount = new byte[4096];
-                    byYcount = BitConverter.GetBytes(Ycount);
+                    byte[] byYcount = BitConverter.GetBytes(Ycount);
                     Gcp1LevelStream.Write(byYcount, 0, byYcount.Length);                //Write ycount/写入Y方向上的图片块数
                     m_OneFloor = Ycount * XCount * 8;
-                    byte[] by64bitsFloor = new byte[sizeof(int)];
-                    by64bitsFloor = BitConverter.GetBytes(m_OneFloor);
+                    byte[] by64bitsFloor = BitConverter.GetBytes(m_OneFloor);
                     Gcp1LevelStream.Write(by64bitsFloor, 0, by64bitsFloor.Length);
                     y_Onefloor_offset = 0;
                     // The first tile writes only its length. Every later tile writes an int32
@@ -921,19 +917,16 @@ namespace Sky.Help
                             {
                                 y_Onefloor_offset += Selectfloor_offset;
                             }
-                            byte[] tempY_Onefloor_offset = new byte[4096];
-                            tempY_Onefloor_offset = BitConverter.GetBytes((y_Onefloor_offset));
+                            byte[] tempY_Onefloor_offset = BitConverter.GetBytes(y_Onefloor_offset);
                             Gcp1LevelStream.Write(tempY_Onefloor_offset, 0, tempY_Onefloor_offset.Length);
 
-                            byte[] bytempLLtename = new byte[4096];
-                            bytempLLtename = BitConverter.GetBytes((L));
+                            byte[] bytempLLtename = BitConverter.GetBytes(L);
                             Gcp1LevelStream.Write(bytempLLtename, 0, bytempLLtename.Length);
                             Selectfloor_offset = L;
                         }
                         else
                         {
-                            byte[] bytempLLtename = new byte[4096];
-                            bytempLLtename = BitConverter.GetBytes(L);
+                            byte[] bytempLLtename = BitConverter.GetBytes(L);
                             Gcp1LevelStream.Write(bytempLLtename, 0, bytempLLtename.Length);
                             Selectfloor_offset = L;
                         }
@@ -953,27 +946,20 @@ namespace Sky.Help
                 // int32 256 and 256 (tile size), int32 level count, int64 level-index size (8
                 // bytes per level). Then the level offsets and the level blocks follow.
                 FileStream GCPSfs1 = new FileStream(mapGCPS, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
-                byte[] YX = new byte[4096];
-                YX = BitConverter.GetBytes(X);
+                byte[] YX = BitConverter.GetBytes(X);
                 GCPSfs1.Write(YX, 0, YX.Length);                //X
-                byte[] YY = new byte[4096];
-                YY = BitConverter.GetBytes(Y);
+                byte[] YY = BitConverter.GetBytes(Y);
                 GCPSfs1.Write(YY, 0, YY.Length);                //Y
-                byte[] YXY = new byte[4096];
-                YXY = BitConverter.GetBytes(3);
+                byte[] YXY = BitConverter.GetBytes(3);
                 GCPSfs1.Write(YXY, 0, YXY.Length);              //采用的坐标系84
-                byte[] byTxcount = new byte[4096];
-                byTxcount = BitConverter.GetBytes(256);
+                byte[] byTxcount = BitConverter.GetBytes(256);
                 GCPSfs1.Write(byTxcount, 0, byTxcount.Length);  //TILE_X
-                byte[] byTycount = new byte[4096];
-                byTycount = BitConverter.GetBytes(256);
+                byte[] byTycount = BitConverter.GetBytes(256);
                 GCPSfs1.Write(byTycount, 0, byTycount.Length);  //TILE_Y
-                byte[] byTLayers = new byte[4096];
-                byTLayers = BitConverter.GetBytes(grid.Count);
+                byte[] byTLayers = BitConverter.GetBytes(grid.Count);
                 GCPSfs1.Write(byTLayers, 0, byTLayers.Length);  //Layers
                 m_ALLFloor = grid.Count * 8;
-                byte[] by64bitAllLay = new byte[8192];
-                by64bitAllLay = BitConverter.GetBytes(Convert.ToInt64(m_ALLFloor));
+                byte[] by64bitAllLay = BitConverter.GetBytes(Convert.ToInt64(m_ALLFloor));
                 GCPSfs1.Write(by64bitAllLay, 0, by64bitAllLay.Length);
                 List<int> GCPSLen = new List<int>();
                 List<byte[]> GCPSbytes = new List<byte[]>();
@@ -981,8 +967,7 @@ namespace Sky.Help
                 // throws.
                 for (int i = 0; i < GCPS_grid.Count; i++)
                 {
-                    MemoryStream tempMemoryStream = new MemoryStream();
-                    tempMemoryStream = GCPS_grid[i];
+                    MemoryStream tempMemoryStream = GCPS_grid[i];
                     byte[] Byte = new byte[tempMemoryStream.Length];  // 图片的流，保持到内存里The picture of the stream, keep to the memory 
                     tempMemoryStream.Position = 0;
                     tempMemoryStream.Read(Byte, 0, Convert.ToInt32(tempMemoryStream.Length));
@@ -1006,8 +991,7 @@ namespace Sky.Help
                             y_ALLfloor_offset = y_ALLfloor_offset + ALLSelectfloor_offset - 8;
                         }
 
-                        byte[] tempY_ALLfloor_offset = new byte[8192];
-                        tempY_ALLfloor_offset = BitConverter.GetBytes(Convert.ToInt64(y_ALLfloor_offset));
+                        byte[] tempY_ALLfloor_offset = BitConverter.GetBytes(Convert.ToInt64(y_ALLfloor_offset));
                         GCPSfs1.Write(tempY_ALLfloor_offset, 0, tempY_ALLfloor_offset.Length);
                         ALLSelectfloor_offset = LL;
                     }
@@ -1199,15 +1183,12 @@ namespace Sky.Help
                     // Rows are counted as yStart - yEnd + 1, because Baidu y runs downward in
                     // grid.
                     int Ycount = xy[2] - xy[3] + 1;
-                    byte[] byXcount = new byte[4096];
-                    byXcount = BitConverter.GetBytes(XCount);
+                    byte[] byXcount = BitConverter.GetBytes(XCount);
                     Gcp1LevelStream.Write(byXcount, 0, byXcount.Length);                //Write xcount/写入X方向上的图片块数
-                    byte[] byYcount = new byte[4096];
-                    byYcount = BitConverter.GetBytes(Ycount);
+                    byte[] byYcount = BitConverter.GetBytes(Ycount);
                     Gcp1LevelStream.Write(byYcount, 0, byYcount.Length);                //Write ycount/写入Y方向上的图片块数
                     m_OneFloor = Ycount * XCount * 8;
-                    byte[] by64bitsFloor = new byte[sizeof(int)];
-                    by64bitsFloor = BitConverter.GetBytes(m_OneFloor);
+                    byte[] by64bitsFloor = BitConverter.GetBytes(m_OneFloor);
                     Gcp1LevelStream.Write(by64bitsFloor, 0, by64bitsFloor.Length);
                     y_Onefloor_offset = 0;
                     foreach (int L in strlistByteLen)
@@ -1222,19 +1203,16 @@ namespace Sky.Help
                             {
                                 y_Onefloor_offset += Selectfloor_offset;
                             }
-                            byte[] tempY_Onefloor_offset = new byte[4096];
-                            tempY_Onefloor_offset = BitConverter.GetBytes((y_Onefloor_offset));
+                            byte[] tempY_Onefloor_offset = BitConverter.GetBytes(y_Onefloor_offset);
                             Gcp1LevelStream.Write(tempY_Onefloor_offset, 0, tempY_Onefloor_offset.Length);
 
-                            byte[] bytempLLtename = new byte[4096];
-                            bytempLLtename = BitConverter.GetBytes((L));
+                            byte[] bytempLLtename = BitConverter.GetBytes(L);
                             Gcp1LevelStream.Write(bytempLLtename, 0, bytempLLtename.Length);
                             Selectfloor_offset = L;
                         }
                         else
                         {
-                            byte[] bytempLLtename = new byte[4096];
-                            bytempLLtename = BitConverter.GetBytes(L);
+                            byte[] bytempLLtename = BitConverter.GetBytes(L);
                             Gcp1LevelStream.Write(bytempLLtename, 0, bytempLLtename.Length);
                             Selectfloor_offset = L;
                         }
@@ -1250,34 +1228,26 @@ namespace Sky.Help
                 }
                 mapGCPS = maptypeFile + "\\" + maptype.ToString() + ".GCPS";
                 FileStream GCPSfs1 = new FileStream(mapGCPS, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
-                byte[] YX = new byte[4096];
-                YX = BitConverter.GetBytes(X);
+                byte[] YX = BitConverter.GetBytes(X);
                 GCPSfs1.Write(YX, 0, YX.Length);                //X
-                byte[] YY = new byte[4096];
-                YY = BitConverter.GetBytes(Y);
+                byte[] YY = BitConverter.GetBytes(Y);
                 GCPSfs1.Write(YY, 0, YY.Length);                //Y
-                byte[] YXY = new byte[4096];
-                YXY = BitConverter.GetBytes(3);
+                byte[] YXY = BitConverter.GetBytes(3);
                 GCPSfs1.Write(YXY, 0, YXY.Length);              //采用的坐标系84
-                byte[] byTxcount = new byte[4096];
-                byTxcount = BitConverter.GetBytes(256);
+                byte[] byTxcount = BitConverter.GetBytes(256);
                 GCPSfs1.Write(byTxcount, 0, byTxcount.Length);  //TILE_X
-                byte[] byTycount = new byte[4096];
-                byTycount = BitConverter.GetBytes(256);
+                byte[] byTycount = BitConverter.GetBytes(256);
                 GCPSfs1.Write(byTycount, 0, byTycount.Length);  //TILE_Y
-                byte[] byTLayers = new byte[4096];
-                byTLayers = BitConverter.GetBytes(grid.Count);
+                byte[] byTLayers = BitConverter.GetBytes(grid.Count);
                 GCPSfs1.Write(byTLayers, 0, byTLayers.Length);  //Layers
                 m_ALLFloor = grid.Count * 8;
-                byte[] by64bitAllLay = new byte[8192];
-                by64bitAllLay = BitConverter.GetBytes(Convert.ToInt64(m_ALLFloor));
+                byte[] by64bitAllLay = BitConverter.GetBytes(Convert.ToInt64(m_ALLFloor));
                 GCPSfs1.Write(by64bitAllLay, 0, by64bitAllLay.Length);
                 List<int> GCPSLen = new List<int>();
                 List<byte[]> GCPSbytes = new List<byte[]>();
                 for (int i = 0; i < GCPS_grid.Count; i++)
                 {
-                    MemoryStream tempMemoryStream = new MemoryStream();
-                    tempMemoryStream = GCPS_grid[i];
+                    MemoryStream tempMemoryStream = GCPS_grid[i];
                     byte[] Byte = new byte[tempMemoryStream.Length];  // 图片的流，保持到内存里The picture of the stream, keep to the memory 
                     tempMemoryStream.Position = 0;
                     tempMemoryStream.Read(Byte, 0, Convert.ToInt32(tempMemoryStream.Length));
@@ -1299,8 +1269,7 @@ namespace Sky.Help
                             y_ALLfloor_offset = y_ALLfloor_offset + ALLSelectfloor_offset - 8;
                         }
 
-                        byte[] tempY_ALLfloor_offset = new byte[8192];
-                        tempY_ALLfloor_offset = BitConverter.GetBytes(Convert.ToInt64(y_ALLfloor_offset));
+                        byte[] tempY_ALLfloor_offset = BitConverter.GetBytes(Convert.ToInt64(y_ALLfloor_offset));
                         GCPSfs1.Write(tempY_ALLfloor_offset, 0, tempY_ALLfloor_offset.Length);
                         ALLSelectfloor_offset = LL;
                     }
