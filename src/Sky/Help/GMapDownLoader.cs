@@ -693,15 +693,15 @@ namespace Sky.Help
                 mapGcp = maptypeFile + "\\" + maptype.ToString() + ".dat";
                 // Tile counts of the finest level, in pixels (tiles * 256). These are written both
                 // to the .GCP header and to the start of the .GCPS file.
-                int[] temp = Gcp_grid[0];
-                int X = temp[0] * 256;
-                int Y = temp[1] * 256;
+                int[] finestSize = Gcp_grid[0];
+                int X = finestSize[0] * 256;
+                int Y = finestSize[1] * 256;
 
                 // The control point is the snapped top-left corner, shifted back from the offset
                 // grid to WGS-84.
                 LonLat left84 = Google2Wgs84(Point_Left, Point_Top);
                 mapGcpInfo = "1\r\n";
-                mapGcpInfo = mapGcpInfo + Convert.ToDouble(left84.Lon).ToString("0.0000000000") + ',' + Convert.ToDouble(left84.Lat).ToString("0.0000000000") + "\r\n";
+                mapGcpInfo = mapGcpInfo + left84.Lon.ToString("0.0000000000") + ',' + left84.Lat.ToString("0.0000000000") + "\r\n";
 
                 // OutPutSelectmwidth and OutPutSelectmheight come from the caller.
                 // SelectImageWsize and SelectImageHsize are set only when SelectImage was given in
@@ -712,15 +712,15 @@ namespace Sky.Help
                 // rounded to 14 decimals. Level entry i below multiplies it back by 2^i.
                 Last_W = Math.Round((x_W / Math.Pow(2, grid.Count - 1)), 14);
                 Last_H = Math.Round((x_H / Math.Pow(2, grid.Count - 1)), 14);
-                mapGcpInfo = mapGcpInfo + Y.ToString() + ',' + X.ToString() + ',' + Convert.ToDouble(Last_H).ToString("0.000000000000000") + ',' + Convert.ToDouble(Last_W).ToString("0.000000000000000") + ",\r\n";
+                mapGcpInfo = mapGcpInfo + Y.ToString() + ',' + X.ToString() + ',' + Last_H.ToString("0.000000000000000") + ',' + Last_W.ToString("0.000000000000000") + ",\r\n";
                 mapGcpInfo += "256,256\r\n";
                 mapGcpInfo = mapGcpInfo + grid.Count + "\r\n";
                 for (int i = 0; i < Gcp_grid.Count; i++)
                 {
-                    int[] tempnumber = Gcp_grid[i];
+                    int[] levelSize = Gcp_grid[i];
                     // Each line is rows, columns, pixel height, pixel width. Lines run from the
                     // finest level (key 0) to the coarsest.
-                    mapGcpInfo = mapGcpInfo + tempnumber[1] + ',' + tempnumber[0] + ',' + Convert.ToDouble(Last_H * Math.Pow(2, i)).ToString("0.000000000000000") + ',' + Convert.ToDouble(Last_W * Math.Pow(2, i)).ToString("0.000000000000000") + ",\r\n";
+                    mapGcpInfo = mapGcpInfo + levelSize[1] + ',' + levelSize[0] + ',' + (Last_H * Math.Pow(2, i)).ToString("0.000000000000000") + ',' + (Last_W * Math.Pow(2, i)).ToString("0.000000000000000") + ",\r\n";
                 }
 
                 Thread.Sleep(1000);
@@ -1022,16 +1022,16 @@ namespace Sky.Help
             {
                 #region 创建GCP形式的数据
                 // The Baidu path has no local store or cache. Every tile is downloaded.
-                int[] temp5 = Gcp_grid[0];
+                int[] finestSize = Gcp_grid[0];
 
-                int X = temp5[0] * 256;
-                int Y = temp5[1] * 256;
+                int X = finestSize[0] * 256;
+                int Y = finestSize[1] * 256;
                 #region 转换为WGS经纬度，这种方式不太好
                 // Baidu corner to offset grid, then to approximate WGS-84.
-                LonLat temp0084lonlat = Baidu2Google(Point_Left, Point_Top);
-                LonLat temp1084lonlat = Google2Wgs84(temp0084lonlat.Lon, temp0084lonlat.Lat);
+                LonLat leftGoogle = Baidu2Google(Point_Left, Point_Top);
+                LonLat left84 = Google2Wgs84(leftGoogle.Lon, leftGoogle.Lat);
                 mapGcpInfo = "1\r\n";
-                mapGcpInfo = mapGcpInfo + Convert.ToDouble(temp1084lonlat.Lon).ToString("0.0000000000") + ',' + Convert.ToDouble(temp1084lonlat.Lat).ToString("0.0000000000") + "\r\n";
+                mapGcpInfo = mapGcpInfo + left84.Lon.ToString("0.0000000000") + ',' + left84.Lat.ToString("0.0000000000") + "\r\n";
                 // The pixel sizes are written as 1, and level i as 2^i. No ground size is derived
                 // here.
                 mapGcpInfo = mapGcpInfo + Y.ToString() + ',' + X.ToString() + ',' + Convert.ToDouble(1).ToString("0.000000000000000") + ',' + Convert.ToDouble(1).ToString("0.000000000000000") + ",\r\n";
@@ -1039,8 +1039,8 @@ namespace Sky.Help
                 mapGcpInfo = mapGcpInfo + grid.Count + "\r\n";
                 for (int i = 0; i < Gcp_grid.Count; i++)
                 {
-                    int[] tempnumber = Gcp_grid[i];
-                    mapGcpInfo = mapGcpInfo + tempnumber[1] + ',' + tempnumber[0] + ',' + Convert.ToDouble(Math.Pow(2, i)).ToString("0.000000000000000") + ',' + Convert.ToDouble(Math.Pow(2, i)).ToString("0.000000000000000") + ",\r\n";
+                    int[] levelSize = Gcp_grid[i];
+                    mapGcpInfo = mapGcpInfo + levelSize[1] + ',' + levelSize[0] + ',' + Math.Pow(2, i).ToString("0.000000000000000") + ',' + Math.Pow(2, i).ToString("0.000000000000000") + ",\r\n";
                 }
                 #endregion
 
