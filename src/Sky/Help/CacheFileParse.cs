@@ -73,13 +73,11 @@ namespace Sky.Help
 
             long count = 0;
             ireader.BaseStream.Seek(0, SeekOrigin.Begin);
-            ImageIndex ind = new ImageIndex();
-            int c = 0;
+            ImageIndex ind;
 
             // ReadIndex returns null when less than a whole record is left.
             while ((ind = this.ReadIndex()) != null)
             {
-                c++;
                 long curRead = ireader.BaseStream.Position; //记录当前位置
 
                 // Only records with a positive data length are counted and recorded.
@@ -133,7 +131,7 @@ namespace Sky.Help
             // Each record reads 10 bytes, little-endian: a 4-byte id, a 4-byte offset, then a
             // 2-byte unsigned length.
             index.Id = (uint)ireader.ReadInt32();
-            index.DataOffset = (uint)ireader.ReadUInt32();
+            index.DataOffset = ireader.ReadUInt32();
             index.DataLen = ireader.ReadUInt16();
 
             return index;

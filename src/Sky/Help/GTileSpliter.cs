@@ -141,8 +141,7 @@ namespace Sky.Help
                     imgPhoto.Dispose();
                     return;
                 }
-                string imgFileName = pFileName;
-                String[] answer = imgFileName.Split('_');
+                String[] answer = pFileName.Split('_');
                 int x0 = Convert.ToInt32(answer[0]);
                 int y0 = Convert.ToInt32(answer[1]);
                 // Each source tile becomes 4x4 children at four times its index. For example, x0 =

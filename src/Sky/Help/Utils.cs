@@ -35,12 +35,12 @@ namespace Sky.Help
             const double PI = 3.1415926535897932384626;
             double scale = Math.Pow(2, zoom);
             double m = mLat * 2 / scale / 256;
-            double ty = (double)(1 - m) * PI;
-            ty = (double)(ty * 2);
+            double ty = (1 - m) * PI;
+            ty = ty * 2;
             double ey = Math.Pow(Math.E, ty);
             // asin((e^t - 1)/(e^t + 1)) equals asin(tanh(t/2)), the inverse Gudermannian step of
             // the Mercator projection.
-            double arc = Math.Asin((ey - (double)1) / (ey + (double)1));
+            double arc = Math.Asin((ey - 1) / (ey + 1));
             double lat = arc * 180 / Math.PI;
             return lat;
         }
@@ -57,7 +57,7 @@ namespace Sky.Help
             // not folded further.
             if (latitude > 90) latitude -= 180;
             if (latitude < -90) latitude += 180;
-            double rad = ((double)latitude * PI / 180.0);
+            double rad = (latitude * PI / 180.0);
             // At exactly ±90 degrees the log argument is infinite or zero, so the result is
             // infinite.
             double mt = (0.5 * Math.Log((1 + Math.Sin(rad)) / (1 - Math.Sin(rad))));
@@ -82,7 +82,6 @@ namespace Sky.Help
             if (longi > 180) longi -= 360;
             if (longi < -180) longi += 360;
             double x = (longi + 180) / 360;
-            double x2 = x * Math.Pow(2, zoom);
             // Returns the tile column, e.g. longitude 0 at zoom 2 gives (180/360)*4 = 2.
             return (int)(x * Math.Pow(2, zoom));
         }
@@ -92,8 +91,8 @@ namespace Sky.Help
         /// </summary>
         public static double getWGS84Longitude(double mLon, int zoom)
         {
-            double X = (double)mLon / Math.Pow(2, zoom);
-            return (double)(X * 360 / 256 - 180);
+            double X = mLon / Math.Pow(2, zoom);
+            return X * 360 / 256 - 180;
         }
 
         public static LonLat ProjectPixelPointToLonLat(Pixel pixel, int zoom)
@@ -110,8 +109,6 @@ namespace Sky.Help
         public static Pixel LonlatToProjectPixelPoint(LonLat lonlat, int zoom)
         {
             double enc = Math.Pow(2, zoom);
-            double paramx = 1 * (180 + lonlat.Lon) / 360;
-            double Latitude = getMercatordlat(lonlat.Lat, zoom);
             double x = 256 * (1 * (180 + lonlat.Lon) / 360 * enc);
             double y = 256 * getMercatordlat(lonlat.Lat, zoom);
             return new Pixel((int)x, (int)y);
