@@ -563,8 +563,8 @@ namespace GoogleMapLab
         /// <returns></returns>
         public Point ProjectPixelPointToScreenPoint(Sky.BaseTypes.Pixel pixel)
         {
-            int x1 = (int)pixel.X - projectPixelCenter.X + this.width / 2;
-            int y1 = (int)pixel.Y - projectPixelCenter.Y + this.height / 2;
+            int x1 = pixel.X - projectPixelCenter.X + this.width / 2;
+            int y1 = pixel.Y - projectPixelCenter.Y + this.height / 2;
             return new Point(x1, y1);
         }
         /// <summary>
@@ -595,7 +595,7 @@ namespace GoogleMapLab
             // Whole world is 256 * 2^zoom pixels wide; e.g. longitude 0 at zoom 1 gives 0.5 * 2 *
             // 256 = 256.
             double xPixel = (256 * (mapLogLength * mapsize));
-            double yPixel = (256 * Sky.Help.Utils.getMercatordlat(lonlat.Lat, zoom));
+            double yPixel = (256 * mapLatLength);
             return new Sky.BaseTypes.Pixel((int)xPixel, (int)yPixel);
         }
         /// <summary>
@@ -709,7 +709,7 @@ namespace GoogleMapLab
                         Sky.BaseTypes.LonLat lonlatMax = this.ScreenPointToLonLat(new Point(x2, y2));
                         if (lgCenter != null)
                             this.lastCenter = new Sky.BaseTypes.LonLat(this.lgCenter.Lon, this.lgCenter.Lat);
-                        this.lgCenter = new Sky.BaseTypes.LonLat((double)lonlatMin.Lon / 2 + (double)lonlatMax.Lon / 2, (double)lonlatMin.Lat / 2 + (double)lonlatMax.Lat / 2);
+                        this.lgCenter = new Sky.BaseTypes.LonLat(lonlatMin.Lon / 2 + lonlatMax.Lon / 2, lonlatMin.Lat / 2 + lonlatMax.Lat / 2);
                         // A zero-width or zero-height box divides by zero; the catch below then
                         // skips the zoom and only reloads.
                         int w2 = this.width / w1;

@@ -406,9 +406,6 @@ namespace Sky.Layers
         public Pixel LonlatToProjectPixelPoint(LonLat lonlat)
         {
             double n = Math.Pow(2, zoom);
-            double x = 1.0 * (180 + lonlat.Lon) / 360;
-
-            double mercatordlat = Help.Utils.getMercatordlat(lonlat.Lat, zoom);
 
             // The world is 256 * 2^zoom pixels wide, and longitude -180..180 maps linearly onto
             // it. For example, at zoom 1, lon 0 gives 256 * 0.5 * 2 = 256.

@@ -13,7 +13,6 @@ namespace Sky.Tools
         /// </summary>
         public override void MouseMove(object sender, MouseEventArgs e)
         {
-            MouseButtons mb = e.Button;
         }
         public override void MouseUp(object sender, MouseEventArgs e)
         {

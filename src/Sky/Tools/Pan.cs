@@ -34,7 +34,7 @@ namespace Sky.Tools
 
 
                 // From the upper-left corner, so a drag in any direction gives the dragged area.
-                g.DrawRectangle(pen, (float)Math.Min(sPoint.X, e.X), (float)Math.Min(sPoint.Y, e.Y), dx, dy);
+                g.DrawRectangle(pen, Math.Min(sPoint.X, e.X), Math.Min(sPoint.Y, e.Y), dx, dy);
                 g.Flush();
                 g.Dispose();
                 pen.Dispose();
