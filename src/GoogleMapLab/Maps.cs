@@ -384,7 +384,7 @@ namespace GoogleMapLab
                     { resultImg.Dispose(); }
                     // Sized to the clamped tile range, not the control, so tiles are drawn at
                     // whole 256-pixel steps; e.g. 3 columns by 2 rows gives a 768x512 bitmap.
-                    resultImg = new Bitmap(256 * (numRowEnd - numRow + 1), 256 * (numColEnd - numCol + 1));//创建图片对象。这里取256的整数倍。
+                    resultImg = new Bitmap(tileWidth * (numRowEnd - numRow + 1), tileHeight * (numColEnd - numCol + 1));//创建图片对象。这里取256的整数倍。
                     if (resultGraphics != null)
                     { this.resultGraphics.Dispose(); }
                     this.resultGraphics = Graphics.FromImage(resultImg);
@@ -499,8 +499,8 @@ namespace GoogleMapLab
         {
             // Offset puts the projected centre at the middle of the control; e.g. width 800,
             // centre X 1000, Row 4 gives 400 - 1000 + 1024 = 424.
-            int tileX = this.width / 2 - this.projectPixelCenter.X + mapTile.Row * 256;
-            int tileY = this.height / 2 - this.projectPixelCenter.Y + mapTile.Col * 256;
+            int tileX = this.width / 2 - this.projectPixelCenter.X + mapTile.Row * tileWidth;
+            int tileY = this.height / 2 - this.projectPixelCenter.Y + mapTile.Col * tileHeight;
             try
             {
                 // Tiles finish on thread-pool threads, so drawing onto the shared Graphics is
