@@ -498,18 +498,18 @@ namespace Sky.Help
         /// </summary>
         private uint Hash(int x, int y, int zoom, out long id)
         {
-            string bb = "x_" + x + "y_" + y + "z_" + zoom;
+            string key = "x_" + x + "y_" + y + "z_" + zoom;
             id = 0;
-            long ff = 0;
+            long hash = 0;
             // Only even character positions are used, since i is incremented twice per pass.
-            for (int i = 0; i < bb.Length; i++, i++)
+            for (int i = 0; i < key.Length; i++, i++)
             {
-                id += bb.ToCharArray()[i] * (i + 1);
-                ff = (ff * 3 + bb.ToCharArray()[i] * (i + 1));
+                id += key.ToCharArray()[i] * (i + 1);
+                hash = (hash * 3 + key.ToCharArray()[i] * (i + 1));
             }
             // Keeps the low 13 bits, giving 0 to 8191.
-            ff = ff & 0x1fff;
-            return (uint)ff;
+            hash = hash & 0x1fff;
+            return (uint)hash;
         }
         //写图片索引
         private void WriteImageIndex(ImageIndex index, int offset)
@@ -577,14 +577,14 @@ namespace Sky.Help
         /// </summary>
         private uint hashXyz(int x, int y, int zoom)
         {
-            string bbbb = "x_" + x + "y_" + y + "z_" + zoom;
-            long cc = 0;
-            for (int i = 0; i < bbbb.Length; i++, i++)
+            string key = "x_" + x + "y_" + y + "z_" + zoom;
+            long hash = 0;
+            for (int i = 0; i < key.Length; i++, i++)
             {
-                cc = (cc * 3 + bbbb.ToCharArray()[i] * (i + 1));
+                hash = (hash * 3 + key.ToCharArray()[i] * (i + 1));
             }
-            cc = cc & 0x1fff;
-            return (uint)cc;
+            hash = hash & 0x1fff;
+            return (uint)hash;
         }
 
         /**
