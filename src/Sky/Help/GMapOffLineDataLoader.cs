@@ -27,16 +27,16 @@ namespace Sky.Help
                         {
                             string fileName = Path.GetFileNameWithoutExtension(idxPath);
                             string dataPath = path + "\\" + zoom + "\\" + fileName + ".dat";
-                            string str = line.Split(':')[1];
-                            string[] sss = str.Split(';');
-                            int x_2 = Convert.ToInt32(sss[0]);
-                            int y_2 = Convert.ToInt32(sss[1]);
+                            string entry = line.Split(':')[1];
+                            string[] parts = entry.Split(';');
+                            int offset = Convert.ToInt32(parts[0]);
+                            int length = Convert.ToInt32(parts[1]);
                             Stream input = File.OpenRead(dataPath);
-                            byte[] retArray = new byte[y_2];
-                            input.Seek(x_2,SeekOrigin.Begin);
+                            byte[] retArray = new byte[length];
+                            input.Seek(offset,SeekOrigin.Begin);
                             // One Read call may return fewer bytes than asked for; the count it
                             // returns is not checked.
-                            input.Read(retArray,0,y_2);
+                            input.Read(retArray,0,length);
                             input.Close();
                             Stream stream = new MemoryStream();
                             // The writer leaves the stream open, because GDI+ needs it while the

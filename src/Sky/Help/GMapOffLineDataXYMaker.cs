@@ -24,9 +24,9 @@ namespace Sky.Help
         {
             for (int i = 0; i < zooms.Length; i++)
             {
-                string zoomj = zooms[i];
-                string str = dataPath + "\\" + zoomj;
-                string dataPath_Save = savePath + "\\" + zoomj;
+                string zoom = zooms[i];
+                string zoomPath = dataPath + "\\" + zoom;
+                string dataPath_Save = savePath + "\\" + zoom;
                 Directory.CreateDirectory(dataPath_Save);
                 string filePath_idx = dataPath_Save + "\\" + saveFileName + ".idx";
                 string filePath_data = dataPath_Save + "\\" + saveFileName + ".dat";
@@ -34,18 +34,18 @@ namespace Sky.Help
                 // own would leave old bytes past the new end.
                 File.Create(filePath_idx).Close();
                 File.Create(filePath_data).Close();
-                string[] filenames = Directory.GetFiles(str, "*.png");
+                string[] filenames = Directory.GetFiles(zoomPath, "*.png");
                 FileStream fs = File.OpenWrite(filePath_data);
                 StreamWriter writer_idx = new StreamWriter(filePath_idx);
                 int index=0;
                 for (int ii = 0; ii < filenames.Length; ii++)
                 {
                     string filePath = filenames[ii];
-                    string idx = Path.GetFileNameWithoutExtension(filePath);
+                    string fileName = Path.GetFileNameWithoutExtension(filePath);
                     byte[] retArray = File.ReadAllBytes(filePath);
                     // Each index line is name:offset;length. index tracks the byte offset in the
                     // .dat file, e.g. tiles of 100 and 50 bytes start at 0 and 100.
-                    string indexString = idx + ":" + index + ";" + retArray.Length;
+                    string indexString = fileName + ":" + index + ";" + retArray.Length;
                     writer_idx.WriteLine(indexString);
                     for (int jj = 0; jj < retArray.Length; jj++)
                     {
@@ -67,13 +67,11 @@ namespace Sky.Help
         {
             for (int i = 0; i < zooms.Length; i++)
             {
-                string zoomj = zooms[i];
-                string str = dataPath + "\\" + zoomj;
-                string dataPath_Save = savePath + "\\" + zoomj;
-                string[] filenames = Directory.GetFiles(str, "*.gif",SearchOption.AllDirectories);
+                string zoom = zooms[i];
+                string zoomPath = dataPath + "\\" + zoom;
+                string[] filenames = Directory.GetFiles(zoomPath, "*.gif",SearchOption.AllDirectories);
                 foreach (string filePath in filenames)
                 {
-                    string idx = Path.GetFileNameWithoutExtension(filePath);
                     using (Stream file = File.OpenRead(filePath))
                     using (Image bmp = Image.FromStream(file))
                     {
