@@ -231,16 +231,16 @@ namespace Sky.Tiles
             {
                 response = (HttpWebResponse)webRequest.EndGetResponse(ar);
                 Stream stream = response.GetResponseStream();
-                Bitmap bitmap1 = new Bitmap(stream);
+                Bitmap bitmap = new Bitmap(stream);
                 string path = Map.MapFile + "\\" + this.layer.Zoom + "\\" + (this.layer.Zoom + "_" + this.Row + "_" + this.Col + ".gif");
                 // Saving writes to the zoom folder Draw created; a missing folder throws here and
                 // is swallowed.
-                using (FileStream file = File.Create(path)) bitmap1.Save(file, bitmap1.RawFormat);
+                using (FileStream file = File.Create(path)) bitmap.Save(file, bitmap.RawFormat);
                 response.Close();
                 if (this.ImageBox != null)
                 {
                     GoogleTile.InvokeDelegate invoke = new InvokeDelegate(this.DrawImage);
-                    object[] objs = { bitmap1 };
+                    object[] objs = { bitmap };
                     this.layer.TileContainer.Invoke(invoke, objs);
                 }
 

@@ -58,13 +58,12 @@ namespace MapLib.Sky.Help
                 myHttpWebResponse = (HttpWebResponse)myHttpWebRequest.GetResponse();
                 responseStream = myHttpWebResponse.GetResponseStream();
                 StreamReader sr = new StreamReader(responseStream);
-                string b = "";
-                b = sr.ReadToEnd();
+                string kml = sr.ReadToEnd();
                 sr.Close();
                 xDoc = new XmlDocument();
                 // With no resolver, external DTDs and entities in the response are not fetched.
                 xDoc.XmlResolver = null;
-                xDoc.LoadXml(b);
+                xDoc.LoadXml(kml);
                 // Tags are matched anywhere in the document. An index into one list corresponds to
                 // the same index in another only while the response keeps them in step.
                 longitudes = xDoc.GetElementsByTagName("longitude");
