@@ -661,9 +661,6 @@ namespace GoogleMapLab
                     int h1 = Math.Abs(offsetY);
                     int x1 = Math.Min(e.X, sPoint.X);
                     int y1 = Math.Min(e.Y, sPoint.Y);
-                    int x2 = Math.Max(e.X, sPoint.X); ;
-                    int y2 = Math.Max(e.Y, sPoint.Y);
-                    Rectangle rect1 = new Rectangle(x1, y1, w1, h1);
 
                     using (System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.Green))
                         g.DrawRectangle(pen, x1, y1, w1, h1);
@@ -694,9 +691,8 @@ namespace GoogleMapLab
                         int h1 = Math.Abs(offsetY);
                         int x1 = Math.Min(e.X, sPoint.X);
                         int y1 = Math.Min(e.Y, sPoint.Y);
-                        int x2 = Math.Max(e.X, sPoint.X); ;
+                        int x2 = Math.Max(e.X, sPoint.X);
                         int y2 = Math.Max(e.Y, sPoint.Y);
-                        Rectangle rect1 = new Rectangle(x1, y1, w1, h1);
 
                         using (System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.Green))
                             g.DrawRectangle(pen, x1, y1, w1, h1);

@@ -124,8 +124,6 @@ namespace MapLib.Sky.Tiles
                 if (maptype == MapType.satellite)
                 {
                     Image labimg;
-                    Random random = new Random();
-                    int index = random.Next(4);
                     string url = @"http://mt1.google.cn/vt/lyrs=s@234000000&hl=zh-CN&gl=cn&src=app";
                     url += "&x=" + row + "&y=" + col + "&zoom=" + (17 - zoom);
                     img = GetUrlMap(url);
