@@ -91,11 +91,11 @@ namespace MapLib.Files
             // Splitting on both characters leaves an empty entry between each "\r" and "\n". Empty
             // entries match no record prefix and are skipped.
             char[] splitchar = { '\r', '\n' };
-            string[] pp = receiveString.Split(splitchar);//分割整体信息  
+            string[] lines = receiveString.Split(splitchar);//分割整体信息  
             // Cleared when a line cannot be read, so the result tells whether every line was.
             bool parsed = true;
 
-            foreach (string s in pp)
+            foreach (string s in lines)
             {
                 try
                 {
